@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Declares no members, so attaching it adds no behavior.
+/// </summary>
+public class LevelsControl : MonoBehaviour 
+{
+}
