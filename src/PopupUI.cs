@@ -21,7 +21,7 @@ public class PopupUI : MonoBehaviour
     /// The listeners are replaced on every call, so a reused popup never fires an earlier event. If
     /// button2Text is null or empty, the second button is hidden.
     /// </summary>
-    public void SetMessage(string aMessage, string button1Text, string button1FSMEvent, string button2Text = null, string button2FSMEvent = null)
+    public void SetMessage(string aMessage, string button1Text, string button1FSMEvent = null, string button2Text = null, string button2FSMEvent = null)
     {
         gameObject.SetActive(true);
 

@@ -1,0 +1,276 @@
+// Runs the scene's frames and carries out the start's commands (press, set, call, click, drag, key,
+// wait, show, quit) as a player would. Used by play/ in real time and by the tests in simulated time.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Play
+{
+    public class Driver
+    {
+        public const float FrameTime = 1f / 30f;
+
+        public readonly GameObject Root;
+        public bool RealTime;
+        public TextWriter Out = Console.Out;
+        public bool Quitted;
+
+        readonly Stopwatch m_Clock = Stopwatch.StartNew();
+        double m_NextFrame;
+
+        public Driver(GameObject root)
+        {
+            Root = root;
+        }
+
+        public void Frame()
+        {
+            if (RealTime)
+            {
+                double wait = m_NextFrame - m_Clock.Elapsed.TotalSeconds;
+                if (wait > 0)
+                {
+                    Thread.Sleep(TimeSpan.FromSeconds(wait));
+                }
+                m_NextFrame = Math.Max(m_NextFrame, m_Clock.Elapsed.TotalSeconds - FrameTime) + FrameTime;
+            }
+            Engine.Step(FrameTime);
+        }
+
+        /// <summary>Runs frames for this many seconds of unscaled time.</summary>
+        public void Run(float seconds)
+        {
+            for (float t = 0; t < seconds; t += FrameTime)
+            {
+                Frame();
+            }
+        }
+
+        public void Execute(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+            {
+                return;
+            }
+            try
+            {
+                switch (words[0])
+                {
+                    case "press": Press(words[1]); break;
+                    case "set": Set(words[1], string.Join(" ", words, 2, words.Length - 2)); break;
+                    case "call": Call(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null); break;
+                    case "click": Click(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3])); break;
+                    case "drag": Drag(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4]), int.Parse(words[5])); break;
+                    case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
+                    case "wait": Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case "show": Out.Write(Show()); Out.Flush(); break;
+                    case "quit": Engine.Quit(); Quitted = true; break;
+                    default: Out.WriteLine("unknown command: " + words[0]); break;
+                }
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is MissingMemberException)
+            {
+                Out.WriteLine("bad command: " + line + " (" + e.Message + ")");
+            }
+        }
+
+        /// <summary>The object of that name in the scene, or else the first holding a component of that type name.</summary>
+        public GameObject Find(string name)
+        {
+            GameObject found = FindByName(Root.transform, name);
+            if (found == null)
+            {
+                foreach (Component component in Root.GetComponentsInChildren<Component>(true))
+                {
+                    if (component.GetType().Name == name)
+                    {
+                        return component.gameObject;
+                    }
+                }
+                throw new ArgumentException("no object " + name);
+            }
+            return found;
+        }
+
+        static GameObject FindByName(Transform parent, string name)
+        {
+            if (parent.name == name)
+            {
+                return parent.gameObject;
+            }
+            for (int i = 0; i < parent.childCount; i++)
+            {
+                GameObject found = FindByName(parent.GetChild(i), name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public void Press(string name)
+        {
+            Button button = Find(name).GetComponent<Button>();
+            if (button != null && button.gameObject.activeInHierarchy && button.interactable)
+            {
+                button.onClick.Invoke();
+            }
+            else
+            {
+                Out.WriteLine(name + " cannot be pressed");
+            }
+            Frame();
+        }
+
+        public void Set(string name, string value)
+        {
+            GameObject go = Find(name);
+            if (go.GetComponent<InputField>() != null)
+            {
+                go.GetComponent<InputField>().text = value;
+            }
+            else if (go.GetComponent<Toggle>() != null)
+            {
+                go.GetComponent<Toggle>().isOn = value == "1" || value.ToLowerInvariant() == "true" || value.ToLowerInvariant() == "on";
+            }
+            else if (go.GetComponent<Dropdown>() != null)
+            {
+                go.GetComponent<Dropdown>().value = int.Parse(value);
+            }
+            else if (go.GetComponent<Slider>() != null)
+            {
+                go.GetComponent<Slider>().value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else
+            {
+                Out.WriteLine(name + " holds no value to set");
+            }
+            Frame();
+        }
+
+        public void Call(string name, string method, string argument)
+        {
+            GameObject target = Find(name);
+            foreach (Component component in target.GetComponentsInChildren<Component>(true))
+            {
+                if (component.gameObject != target)
+                {
+                    continue;
+                }
+                foreach (MethodInfo info in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    ParameterInfo[] parameters = info.GetParameters();
+                    if (info.Name != method || parameters.Length != (argument == null ? 0 : 1))
+                    {
+                        continue;
+                    }
+                    object[] args = argument == null ? new object[0] : new[] { Convert.ChangeType(argument, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+                    object result = info.Invoke(component, args);
+                    if (result is System.Collections.IEnumerator routine && component is MonoBehaviour behaviour)
+                    {
+                        behaviour.StartCoroutine(routine);
+                    }
+                    Frame();
+                    return;
+                }
+            }
+            throw new MissingMemberException(name + " has no public method " + method);
+        }
+
+        Vector3 CellScreenPoint(int grid, int col, int row)
+        {
+            GameGrid gameGrid = grid == 1 ? GameLinker.Instance.m_Player1Grid : GameLinker.Instance.m_Player2Grid;
+            return Camera.main.WorldToScreenPoint(gameGrid.Cell(col, row).transform.position);
+        }
+
+        public void Click(int grid, int col, int row)
+        {
+            Input.mousePosition = CellScreenPoint(grid, col, row);
+            Frame();
+            Input.SetKey(KeyCode.Mouse0, true);
+            Frame();
+            Input.SetKey(KeyCode.Mouse0, false);
+            Frame();
+            Frame();
+        }
+
+        public void Drag(int grid, int col, int row, int col2, int row2)
+        {
+            Input.mousePosition = CellScreenPoint(grid, col, row);
+            Frame();
+            Input.SetKey(KeyCode.Mouse0, true);
+            float holdUntil = Time.time + GameLinker.Instance.m_PlacementControls.m_LongHoldDuration + 0.2f;
+            while (Time.time < holdUntil)
+            {
+                Frame();
+            }
+            Frame();
+            Input.mousePosition = CellScreenPoint(grid, col2, row2);
+            Frame();
+            Frame();
+            Input.SetKey(KeyCode.Mouse0, false);
+            Frame();
+            Frame();
+        }
+
+        public void Key(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Frame();
+            Input.SetKey(key, false);
+            Frame();
+        }
+
+        /// <summary>Both grids (~ water, S visible ship, X hit, o miss) and the text of every active Text.</summary>
+        public string Show()
+        {
+            StringBuilder sb = new StringBuilder();
+            GameGrid[] grids = { GameLinker.Instance.m_Player1Grid, GameLinker.Instance.m_Player2Grid };
+            sb.AppendLine("   grid 1       grid 2");
+            for (int row = grids[0].m_Rows - 1; row >= 0; row--)
+            {
+                sb.Append(row).Append(' ');
+                foreach (GameGrid grid in grids)
+                {
+                    sb.Append(' ');
+                    for (int col = 0; col < grid.m_Columns; col++)
+                    {
+                        sb.Append(CellChar(grid.Cell(col, row)));
+                    }
+                    sb.Append("  ");
+                }
+                sb.AppendLine();
+            }
+            sb.AppendLine("   0123456789   0123456789");
+            foreach (Text text in Root.GetComponentsInChildren<Text>())
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    sb.Append(text.name).Append(": ").AppendLine(text.text.Replace("\n", " "));
+                }
+            }
+            return sb.ToString();
+        }
+
+        static char CellChar(GridCell cell)
+        {
+            bool landed = cell.m_Peg.gameObject.activeSelf;
+            if (landed && cell.m_HitSomething)
+            {
+                return 'X';
+            }
+            if (landed && cell.m_HitNothing)
+            {
+                return 'o';
+            }
+            return cell.m_Ship != null && cell.m_Ship.IsVisible() ? 'S' : '~';
+        }
+    }
+}
