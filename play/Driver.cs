@@ -71,6 +71,7 @@ namespace Play
                     case "wait": Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "show": Out.Write(Show()); Out.Flush(); break;
                     case "quit": Engine.Quit(); Quitted = true; break;
+                    case "turn": Turn(); break;
                     default: Out.WriteLine("unknown command: " + words[0]); break;
                 }
             }
@@ -228,7 +229,17 @@ namespace Play
             Frame();
         }
 
-        /// <summary>Both grids (~ water, S visible ship, X hit, o miss) and the text of every active Text.</summary>
+        /// <summary>Turns the phone: the screen's width and height are swapped.</summary>
+        public void Turn()
+        {
+            int width = Screen.width;
+            Screen.width = Screen.height;
+            Screen.height = width;
+            Frame();
+        }
+
+        /// <summary>Both grids (~ water, S visible ship, X hit, o miss), the text of every active Text, then the
+        /// value of every active control, icon and camera.</summary>
         public string Show()
         {
             StringBuilder sb = new StringBuilder();
@@ -253,10 +264,84 @@ namespace Play
             {
                 if (!string.IsNullOrEmpty(text.text))
                 {
-                    sb.Append(text.name).Append(": ").AppendLine(text.text.Replace("\n", " "));
+                    sb.Append(text.name).Append(": ").AppendLine(text.text.Replace("\n", " ") + Mesh(text));
+                }
+            }
+            foreach (Component component in Root.GetComponentsInChildren<Component>())
+            {
+                string value = Value(component);
+                if (value != null)
+                {
+                    sb.Append(component.name).Append(": ").AppendLine(value);
                 }
             }
             return sb.ToString();
+        }
+
+        static string Value(Component c)
+        {
+            System.Globalization.CultureInfo inv = System.Globalization.CultureInfo.InvariantCulture;
+            if (c is InputField field) return "[" + field.text + "]";
+            if (c is Toggle toggle) return toggle.isOn ? "on" : "off";
+            if (c is Dropdown dropdown) return dropdown.options.Count > 0 ? dropdown.options[dropdown.value].text : null;
+            if (c is Slider slider) return slider.value.ToString(inv);
+            if (c is Image image && image.sprite != null) return "icon " + image.sprite.name;
+            if (c is Button button && !button.interactable) return "disabled";
+            if (c is Button coloured && !coloured.colors.normalColor.Equals(Color.white)) return "colour " + Hex(coloured.colors.normalColor);
+            if (c is CanvasScaler scaler) return string.Format(inv, "reference resolution {0} x {1}, match {2}", scaler.referenceResolution.x, scaler.referenceResolution.y, scaler.matchWidthOrHeight);
+            if (c is Camera camera && camera.enabled)
+            {
+                Vector3 p = camera.transform.position;
+                return string.Format(inv, "camera at ({0:0}, {1:0}, {2:0})", p.x, p.y, p.z);
+            }
+            return null;
+        }
+
+        static string Hex(Color32 c)
+        {
+            return "#" + c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
+        }
+
+        // The renderer's part for a text with mesh effects: its quad (two triangles, vertices 1, 2 and 3 on
+        // top) in the text's colour, run through the effects; gives the vertex count and the colours.
+        static string Mesh(Text text)
+        {
+            VertexHelper mesh = null;
+            foreach (BaseMeshEffect effect in text.GetComponentsInChildren<BaseMeshEffect>())
+            {
+                if (effect.gameObject != text.gameObject)
+                {
+                    continue;
+                }
+                if (mesh == null)
+                {
+                    mesh = new VertexHelper();
+                    System.Collections.Generic.List<UIVertex> quad = new System.Collections.Generic.List<UIVertex>();
+                    float[] xs = { 0f, 0f, 1f, 1f, 1f, 0f };
+                    float[] ys = { 0f, 1f, 1f, 1f, 0f, 0f };
+                    for (int i = 0; i < 6; i++)
+                    {
+                        quad.Add(new UIVertex { position = new Vector3(xs[i], ys[i], 0f), color = text.color });
+                    }
+                    mesh.AddUIVertexTriangleStream(quad);
+                }
+                effect.ModifyMesh(mesh);
+            }
+            if (mesh == null)
+            {
+                return "";
+            }
+            System.Collections.Generic.List<UIVertex> vertices = new System.Collections.Generic.List<UIVertex>();
+            mesh.GetUIVertexStream(vertices);
+            System.Collections.Generic.List<string> colours = new System.Collections.Generic.List<string>();
+            foreach (UIVertex vertex in vertices)
+            {
+                if (!colours.Contains(Hex(vertex.color)))
+                {
+                    colours.Add(Hex(vertex.color));
+                }
+            }
+            return " [mesh of " + vertices.Count + " vertices: " + string.Join(" ", colours) + "]";
         }
 
         static char CellChar(GridCell cell)

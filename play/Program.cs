@@ -20,8 +20,14 @@ namespace Play
                     case "--server": options.ServerUrl = args[++i]; break;
                     case "--timescale": options.TimeScale = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--demo": options.Demo = true; break;
+                    case "--screen":
+                        string[] size = args[++i].Split('x', '@');
+                        options.ScreenWidth = int.Parse(size[0]);
+                        options.ScreenHeight = int.Parse(size[1]);
+                        options.ScreenDpi = float.Parse(size[2], CultureInfo.InvariantCulture);
+                        break;
                     default:
-                        Console.Error.WriteLine("usage: play [--prefs FILE] [--server URL] [--timescale N] [--demo]");
+                        Console.Error.WriteLine("usage: play [--prefs FILE] [--server URL] [--timescale N] [--demo] [--screen WIDTHxHEIGHT@DPI]");
                         return 2;
                 }
             }

@@ -18,6 +18,9 @@ namespace Play
         public string ServerUrl;
         public float TimeScale = 1f;
         public bool Demo;
+        public int ScreenWidth;   // with ScreenHeight and ScreenDpi: the phone's screen; 0 keeps the engine's
+        public int ScreenHeight;
+        public float ScreenDpi;
     }
 
     public static class SceneBuilder
@@ -31,10 +34,17 @@ namespace Play
         {
             PlayerPrefs.FilePath = options.PrefsFile;
             Time.timeScale = options.TimeScale;
+            if (options.ScreenWidth > 0)
+            {
+                Screen.width = options.ScreenWidth;
+                Screen.height = options.ScreenHeight;
+                Screen.dpi = options.ScreenDpi;
+            }
 
             GameObject root = new GameObject("Scene");
             root.SetActive(false);
             Transform prefabs = Obj("Prefabs", root.transform).transform;
+            prefabs.gameObject.SetActive(false);   // prefabs are kept under an inactive holder, never woken
 
             GameLinker linker = Obj("GameLinker", root.transform).AddComponent<GameLinker>();
 
@@ -68,7 +78,7 @@ namespace Play
                 ship.m_VisibleObject.AddComponent<MeshRenderer>();
                 ship.m_MissileFiringPoint = Obj("FiringPoint", shipObj.transform).transform;
                 ship.m_MissileFiringPoint.localPosition = new Vector3(0f, 0.5f, 0f);
-                shipObj.AddComponent<Buoyancy>();
+                shipObj.AddComponent<Buoyancy>().m_FakeBuoyancyAmplitude = 10f;
                 ShipCount count = new ShipCount();
                 count.m_ShipProto = ship;
                 game.m_ShipComposition.Add(count);
@@ -125,6 +135,7 @@ namespace Play
             MainMenu menu = Obj("MainMenu", canvas.transform).AddComponent<MainMenu>();
             linker.m_MainMenu = menu;
             menu.m_Title = Label("Title", canvas.transform, "SEA BATTLE").gameObject;
+            menu.m_Title.AddComponent<GradientEffect>().bottom = Color.cyan;
             GameObject menuButtons = Obj("MenuButtons", menu.transform);
             Slide(menuButtons);
             Button("PlayAIButton", menuButtons.transform, "Play against the computer", () => { menuButtons.SetActive(false); game.StartGameAgainstAI(); });
@@ -240,6 +251,7 @@ namespace Play
             FeedbackButton like = Obj("LikeButton", feedbackObj.transform).AddComponent<FeedbackButton>();
             like.gameObject.AddComponent<Button>();
             like.m_AnalyticsParam = AnalyticsCustomEventParams.Feedback_Like;
+            Label("LikeButtonText", like.transform, "I like it");
             CustomFeedbackUI custom = Obj("CustomFeedbackUI", feedbackObj.transform).AddComponent<CustomFeedbackUI>();
             custom.m_Input = Obj("FeedbackInput", custom.transform).AddComponent<InputField>();
             custom.m_Input.characterLimit = 200;
@@ -260,10 +272,8 @@ namespace Play
             mute.m_VolumeOnColor = Color.white;
             mute.m_VolumeOffColor = Color.red;
             muteButton.onClick.AddListener(mute.OnMutebuttonPressed);
-            GameObject silencer = Obj("SoundSilencer", canvas.transform);
-            silencer.AddComponent<EventSounds>();
-            silencer.AddComponent<SoundEventsActivation>();
-            silencer.SetActive(false);
+            settingsObj.AddComponent<EventSounds>();   // silenced by SoundEventsActivation
+            settingsObj.AddComponent<SoundEventsActivation>();
 
             // Debug overlay.
             GameDebugUI debug = Obj("GameDebugUI", canvas.transform).AddComponent<GameDebugUI>();

@@ -6,15 +6,18 @@ using Xunit;
 
 namespace Tests
 {
-    public class GameTests
+    /// <summary>Builds the start's scene afresh and drives it through the frame step in simulated time.</summary>
+    public static class TestScene
     {
-        [Fact]
-        public void Placeholder()
+        public static Driver Start(SceneOptions options = null, string prefsFile = null)
         {
             Engine.Clear();
-            Driver driver = new Driver(SceneBuilder.Build(new SceneOptions()));
+            options = options ?? new SceneOptions();
+            options.PrefsFile = prefsFile ?? options.PrefsFile;
+            Driver driver = new Driver(SceneBuilder.Build(options));
+            driver.Out = new System.IO.StringWriter();
             driver.Run(1f);
-            Assert.NotNull(GameManager.Instance);
+            return driver;
         }
     }
 }

@@ -10,11 +10,10 @@ namespace BattleServer
     public class Matchmaker
     {
         const int GridSize = 10;               // both grids are 10 x 10
-        const double WaitingExpirySeconds = 60; // a waiting player that stops pinging (the client pings every 2 s) is dropped
 
         class Player
         {
-            public int Id, Port; public string Ip, Key; public DateTime LastSeen;
+            public int Id, Port; public string Ip, Key;
             public GameOptionsMsg Rules;       // null unless it came with CreateGame
             public Game Game;                  // null while waiting
         }
@@ -50,12 +49,6 @@ namespace BattleServer
             lock (m_Lock)
             {
                 m_Error = "";
-                foreach (Player p in m_Waiting.Where(p => (DateTime.UtcNow - p.LastSeen).TotalSeconds > WaitingExpirySeconds).ToList())
-                {
-                    Console.Error.WriteLine("[server] player " + p.Id + " stopped pinging, no longer waiting");
-                    m_Waiting.Remove(p);
-                    m_Players.Remove(p.Id);
-                }
                 object reply;
                 switch (msgtype)
                 {
@@ -107,7 +100,7 @@ namespace BattleServer
                 return new FindGameFeedbackMsg();
             Player player = new Player
             {
-                Id = m_NextPlayerId++, Ip = msg.playerip ?? "", Port = msg.playerport, Key = msg.matchkey ?? "", LastSeen = DateTime.UtcNow, Rules = rules,
+                Id = m_NextPlayerId++, Ip = msg.playerip ?? "", Port = msg.playerport, Key = msg.matchkey ?? "", Rules = rules,
             };
             m_Players[player.Id] = player;
             Player waiting = m_Waiting.FirstOrDefault(p => p.Key == player.Key);
@@ -141,7 +134,6 @@ namespace BattleServer
             Player p;
             if (!m_Players.TryGetValue(msg.playerid, out p))
                 return Fail("No such player", new FindGameFeedbackMsg());
-            p.LastSeen = DateTime.UtcNow;
             return Feedback(p);
         }
 

@@ -26,7 +26,7 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             Vector3 n = axis.normalized;
-            if (n == Vector3.zero)
+            if (n.magnitude == 0f)
                 return identity;
             double half = angle * Math.PI / 360.0;
             float s = (float)Math.Sin(half);
@@ -52,7 +52,7 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
-            if (f == Vector3.zero)
+            if (f.magnitude == 0f)
                 return identity;
             Vector3 r = Vector3.Cross(upwards, f);
             if (r.magnitude < 1e-5f)
@@ -149,14 +149,6 @@ namespace UnityEngine
             if (d >= 360.0 - 1e-4 || d == 0)
                 d = 0;
             return (float)d;
-        }
-
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            if (n < 1e-12f)
-                return q;
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         // a * b rotates by b, then by a.

@@ -21,7 +21,8 @@ namespace UnityEngine
     // until the request is done.
     public class WWW : CustomYieldInstruction
     {
-        static readonly HttpClient s_Client = new HttpClient();
+        // No proxy: the game's server is reached directly (the machines only talk on loopback).
+        static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseProxy = false });
 
         volatile bool m_IsDone;
         string m_Text = string.Empty;
