@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     /// <summary>
-    /// A list of listeners called in the order they were added. A listener added or removed while
-    /// the event runs takes effect from the next Invoke.
+    /// A list of listeners called in the order they were added. A listener added while the event
+    /// runs takes effect from the next Invoke.
     /// </summary>
     public class UnityEvent
     {
@@ -14,11 +14,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             m_Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            m_Listeners.Remove(call);
         }
 
         public void RemoveAllListeners()
@@ -43,11 +38,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             m_Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            m_Listeners.Remove(call);
         }
 
         public void RemoveAllListeners()

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         public List<OptionData> options
         {
             get { return m_Options; }
-            set { m_Options = value ?? new List<OptionData>(); }
         }
 
         /// <summary>

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
         public Vector2 effectDistance
         {
-            get { return m_EffectDistance; }
             set { m_EffectDistance = value; }
         }
 

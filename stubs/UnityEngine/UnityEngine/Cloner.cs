@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
 
-        internal static Object Clone(Object original, Transform parent, bool hasParent, bool worldPose, Vector3 position, Quaternion rotation)
+        internal static Object Clone(Object original, Transform parent, bool worldPose, Vector3 position, Quaternion rotation)
         {
             if (ReferenceEquals(original, null) || original.m_Destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -38,14 +38,14 @@ namespace UnityEngine
 
             Transform t = copy.transform;
             Transform st = source.transform;
-            if (hasParent && !ReferenceEquals(parent, null))
+            if (!ReferenceEquals(parent, null))
                 t.SetParentRaw(parent);
             if (worldPose)
             {
                 t.SetWorldPosition(Transform.ToN(position));
                 t.SetWorldRotation(Transform.ToN(rotation));
             }
-            else if (!hasParent || ReferenceEquals(parent, null))
+            else if (ReferenceEquals(parent, null))
             {
                 t.SetWorldPosition(st.WorldMatrix.Translation);
                 t.SetWorldRotation(st.WorldRotation);

@@ -23,10 +23,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -39,11 +35,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return m_Transform; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public bool activeSelf
@@ -156,21 +147,9 @@ namespace UnityEngine
             return false;
         }
 
-        // Calls the method of that name (any access) on every MonoBehaviour of this object.
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = Deliver(methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
-
-        // The same, on this object and all its children.
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        // Calls the method of that name (any access) on every MonoBehaviour of this object and all
+        // its children.
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
         {
             List<GameObject> all = new List<GameObject>();
             Engine.CollectTree(this, all);
@@ -179,11 +158,6 @@ namespace UnityEngine
                 received |= go.Deliver(methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
         }
 
         private bool Deliver(string methodName, object value)

@@ -73,24 +73,14 @@ namespace UnityEngine
 
         // Copies of a GameObject (or of a component's GameObject, returning the copy's matching
         // component), with all children and components.
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, true, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, false, true, position, rotation);
+            return (T)Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, true, true, position, rotation);
+            return (T)Cloner.Clone(original, parent, true, position, rotation);
         }
 
         // The first such component on an object active in the hierarchy, or null.

@@ -12,7 +12,6 @@ namespace UnityEngine
         public bool enabled
         {
             get { return m_Enabled; }
-            set { m_Enabled = value; }
         }
 
         // Distance along the ray (world units, direction of unit length) where it enters, or -1.
@@ -25,7 +24,7 @@ namespace UnityEngine
     // A box (center and size in the object's local space) that turns and scales with its transform.
     public class BoxCollider : Collider
     {
-        [field: SerializeField] public Vector3 center { get; set; } = Vector3.zero;
+        [field: SerializeField] public Vector3 center { get; } = Vector3.zero;
         [field: SerializeField] public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
 
         internal override float Intersect(N.Vector3 origin, N.Vector3 direction)
@@ -69,11 +68,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-
-        public Transform transform
-        {
-            get { return ReferenceEquals(collider, null) ? null : collider.transform; }
-        }
     }
 
     public struct LayerMask

@@ -19,7 +19,6 @@ namespace UnityEngine
         // null keeps them in memory only.
         public static string FilePath
         {
-            get { return s_FilePath; }
             set
             {
                 s_FilePath = value;

@@ -33,16 +33,6 @@ namespace UnityEngine
                 m_OwnsMaterial = false;
             }
         }
-
-        public Material sharedMaterial
-        {
-            get { return m_Material; }
-            set
-            {
-                m_Material = value;
-                m_OwnsMaterial = false;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer

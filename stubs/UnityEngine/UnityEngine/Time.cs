@@ -164,11 +164,6 @@ namespace UnityEngine
         {
             Debug.Log("OpenURL " + url);
         }
-
-        public static void Quit()
-        {
-            Engine.Quit();
-        }
     }
 
     // One line each on standard error.

@@ -19,12 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public Transform parent
-        {
-            get { return m_Parent; }
-            set { SetParent(value, true); }
-        }
-
         public int childCount
         {
             get { return m_Children.Count; }
@@ -41,11 +35,6 @@ namespace UnityEngine
                 return;
             m_Parent.m_Children.Remove(this);
             m_Parent.m_Children.Add(this);
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
         }
 
         // With worldPositionStays the world pose is kept, else the local one. The objects whose
@@ -90,12 +79,6 @@ namespace UnityEngine
             set { m_LocalPosition = ToN(value); }
         }
 
-        public Quaternion localRotation
-        {
-            get { return FromN(m_LocalRotation); }
-            set { m_LocalRotation = ToN(value); }
-        }
-
         public Vector3 localScale
         {
             get { return FromN(m_LocalScale); }
@@ -133,11 +116,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(float x, float y, float z)
         {
             return FromN(N.Vector3.Transform(new N.Vector3(x, y, z), WorldMatrix));
-        }
-
-        public Vector3 TransformPoint(Vector3 position)
-        {
-            return TransformPoint(position.x, position.y, position.z);
         }
 
         // Turns by Euler angles (degrees) about the local axes.
