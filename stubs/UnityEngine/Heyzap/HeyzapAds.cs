@@ -10,7 +10,7 @@ namespace Heyzap
 
     /// <summary>
     /// The stand-in ad service. No ad is really shown: showing one is logged and reported to the
-    /// display listener on later frames (Engine.Frame). Engine.Cleared forgets everything.
+    /// display listener on later frames (Engine.Later). Engine.Cleared forgets everything.
     /// </summary>
     public static class HeyzapAds
     {
@@ -20,15 +20,10 @@ namespace Heyzap
 
         internal static bool s_Started;
 
-        private static readonly List<KeyValuePair<int, Action>> s_Pending = new List<KeyValuePair<int, Action>>();
-        private static int s_FrameCount;
-        private static bool s_InFrame;
-
         internal static event Action ClearedState;
 
         static HeyzapAds()
         {
-            Engine.Frame += OnFrame;
             Engine.Cleared += OnCleared;
         }
 
@@ -44,14 +39,14 @@ namespace Heyzap
             if (!available)
             {
                 Debug.Log("Heyzap: no " + kind + " ad to show");
-                Later(() => Report(listener(), "failed"));
+                Engine.Later(() => Report(listener(), "failed"));
                 return;
             }
             Debug.Log("Heyzap: showing " + kind + " ad");
-            Later(() =>
+            Engine.Later(() =>
             {
                 Report(listener(), "show");
-                Later(() => Report(listener(), endState));
+                Engine.Later(() => Report(listener(), endState));
             });
         }
 
@@ -60,44 +55,9 @@ namespace Heyzap
             if (listener != null) listener(state, k_Tag);
         }
 
-        // Runs the action on a later frame than the current one.
-        private static void Later(Action action)
-        {
-            int due = s_InFrame ? s_FrameCount + 1 : s_FrameCount + 2;
-            s_Pending.Add(new KeyValuePair<int, Action>(due, action));
-        }
-
-        private static void OnFrame()
-        {
-            s_FrameCount++;
-            s_InFrame = true;
-            try
-            {
-                var due = new List<Action>();
-                for (int i = 0; i < s_Pending.Count; i++)
-                {
-                    if (s_Pending[i].Key <= s_FrameCount)
-                    {
-                        due.Add(s_Pending[i].Value);
-                        s_Pending.RemoveAt(i);
-                        i--;
-                    }
-                }
-                for (int i = 0; i < due.Count; i++)
-                {
-                    due[i]();
-                }
-            }
-            finally
-            {
-                s_InFrame = false;
-            }
-        }
-
         private static void OnCleared()
         {
             s_Started = false;
-            s_Pending.Clear();
             if (ClearedState != null) ClearedState();
         }
     }

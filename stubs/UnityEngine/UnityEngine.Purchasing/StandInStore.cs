@@ -7,19 +7,16 @@ namespace UnityEngine.Purchasing
     /// <summary>
     /// The stand-in app store. It takes no payments: no product is owned and every purchase
     /// fails, unless a test marked a product owned. Answers come on a later frame
-    /// (Engine.Frame); Engine.Cleared forgets everything.
+    /// (Engine.Later); Engine.Cleared forgets everything.
     /// </summary>
     public static class StandInStore
     {
         private const string k_Price = "$0.99";
 
         private static readonly HashSet<string> s_Owned = new HashSet<string>();
-        private static readonly List<KeyValuePair<int, Action>> s_Pending = new List<KeyValuePair<int, Action>>();
-        private static int s_FrameCount;
 
         static StandInStore()
         {
-            Engine.Frame += OnFrame;
             Engine.Cleared += OnCleared;
         }
 
@@ -44,7 +41,7 @@ namespace UnityEngine.Purchasing
 
         internal static void Initialize(IStoreListener listener, string[] productIds)
         {
-            Later(() =>
+            Engine.Later(() =>
             {
                 if (productIds.Length == 0)
                 {
@@ -61,35 +58,9 @@ namespace UnityEngine.Purchasing
             });
         }
 
-        // Runs the action on a later frame than the current one.
-        private static void Later(Action action)
-        {
-            s_Pending.Add(new KeyValuePair<int, Action>(s_FrameCount + 2, action));
-        }
-
-        private static void OnFrame()
-        {
-            s_FrameCount++;
-            var due = new List<Action>();
-            for (int i = 0; i < s_Pending.Count; i++)
-            {
-                if (s_Pending[i].Key <= s_FrameCount)
-                {
-                    due.Add(s_Pending[i].Value);
-                    s_Pending.RemoveAt(i);
-                    i--;
-                }
-            }
-            for (int i = 0; i < due.Count; i++)
-            {
-                due[i]();
-            }
-        }
-
         private static void OnCleared()
         {
             s_Owned.Clear();
-            s_Pending.Clear();
         }
 
         private class Controller : IStoreController, IExtensionProvider
@@ -108,7 +79,7 @@ namespace UnityEngine.Purchasing
             {
                 Product product = products.WithID(productId);
                 Debug.Log("StandInStore: purchase of " + productId + " requested");
-                Later(() =>
+                Engine.Later(() =>
                 {
                     if (product == null)
                     {

@@ -39,6 +39,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_Routines = new List<Coroutine>();
         private static readonly List<Invocation> s_Invokes = new List<Invocation>();
         private static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
+        private static readonly List<KeyValuePair<int, Action>> s_Later = new List<KeyValuePair<int, Action>>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
 
         // Raised once per Step after Update, coroutines and invokes.
@@ -76,7 +77,18 @@ namespace UnityEngine
             ResumeRoutines();
             RunInvokes();
             Raise(Frame);
+            foreach (KeyValuePair<int, Action> later in s_Later.ToArray())
+            {
+                if (later.Key <= s_Frame && s_Later.Remove(later))
+                    later.Value();
+            }
             RunDestroys(false);
+        }
+
+        // For the plug-in stand-ins: runs the action in a later frame than the current one.
+        internal static void Later(Action action)
+        {
+            s_Later.Add(new KeyValuePair<int, Action>(s_Frame + 1, action));
         }
 
         // OnApplicationQuit on every component of the objects active in the hierarchy; prefs kept.
@@ -111,6 +123,7 @@ namespace UnityEngine
             s_Routines.Clear();
             s_Invokes.Clear();
             s_Destroys.Clear();
+            s_Later.Clear();
             s_Frame = 0;
             s_Time = 0;
             s_RealTime = 0;
