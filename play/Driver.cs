@@ -168,15 +168,25 @@ namespace Play
                 foreach (MethodInfo info in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
                 {
                     ParameterInfo[] parameters = info.GetParameters();
-                    if (info.Name != method || parameters.Length != (argument == null ? 0 : 1))
+                    // One parameter takes the whole rest of the line; several take one word each.
+                    string[] words = argument == null ? new string[0] : parameters.Length > 1 ? argument.Split(' ') : new[] { argument };
+                    if (info.Name != method || parameters.Length != words.Length)
                     {
                         continue;
                     }
-                    object[] args = argument == null ? new object[0] : new[] { Convert.ChangeType(argument, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+                    object[] args = new object[words.Length];
+                    for (int i = 0; i < words.Length; i++)
+                    {
+                        args[i] = Convert.ChangeType(words[i], parameters[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+                    }
                     object result = info.Invoke(component, args);
                     if (result is System.Collections.IEnumerator routine && component is MonoBehaviour behaviour)
                     {
                         behaviour.StartCoroutine(routine);
+                    }
+                    else if (result != null)
+                    {
+                        Out.WriteLine(result);   // e.g. the key of GenerateRandomMatchKey
                     }
                     Frame();
                     return;

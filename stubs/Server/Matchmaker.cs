@@ -39,7 +39,7 @@ namespace BattleServer
         // The game's default rules (GameManager's PlayerPrefs defaults, fleet GameRules.m_ShipConfigurations[0]).
         static GameOptionsMsg DefaultRules()
         {
-            return new GameOptionsMsg { shotsperturn = 2, adjacentships = false, repeatafterhit = false, shipconf = "5-4-3-3-2" };
+            return new GameOptionsMsg { shotsperturn = 2, adjacentships = false, repeatafterhit = false, shipconf = "4-3-2-2-1" };
         }
 
         public Matchmaker(ServerStatusMsg status) { m_Status = status; }

@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
     // Every packet starts with a header: type (1 byte), the sender's connection id (4 bytes), the
     // receiver's connection id (4 bytes, 0 when not known yet), the channel (1 byte); data packets
     // then carry the bytes. A connection is known at each end by its own id and by the remote id.
-    // Connect resends its request every 0.25 s until the peer accepts (or gives up after 20 s with
+    // Connect resends its request every 0.1 s until the peer accepts (or gives up after 20 s with
     // a DisconnectEvent, error Timeout). A background thread per host reads the socket; events wait
     // in one queue that Receive empties one at a time.
     public static class NetworkTransport
@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
         const byte k_Data = 3;
         const byte k_Disconnect = 4;
         const int k_HeaderSize = 10;
-        const long k_ConnectResendMs = 250;
+        const long k_ConnectResendMs = 100;
         const long k_ConnectGiveUpMs = 20000;
 
         class Connection
@@ -41,7 +41,6 @@ namespace UnityEngine.Networking
             public int m_ChannelCount;
             public int m_PacketSize;
             public volatile bool m_Closed;
-            public int m_NextConnectionId = 1;
             public readonly Dictionary<int, Connection> m_Connections = new Dictionary<int, Connection>();
         }
 
@@ -60,6 +59,9 @@ namespace UnityEngine.Networking
         static readonly Queue<NetEvent> s_Events = new Queue<NetEvent>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static Timer s_Timer;
+        // Connection ids are unique in the process, so a late packet of an earlier host's connection
+        // never matches a connection of a later host on the same port.
+        static int s_NextConnectionId = 1;
 
         static NetworkTransport()
         {
@@ -142,29 +144,12 @@ namespace UnityEngine.Networking
         // Receive once the peer has accepted.
         public static int Connect(int hostId, string address, int port, int exceptionConnectionId, out byte error)
         {
+            // The address is the one the peer gave the server: its IP (on these machines 127.0.0.1).
             IPAddress ip;
             if (!IPAddress.TryParse(address, out ip))
             {
-                ip = null;
-                try
-                {
-                    foreach (IPAddress candidate in Dns.GetHostAddresses(address))
-                    {
-                        if (candidate.AddressFamily == AddressFamily.InterNetwork)
-                        {
-                            ip = candidate;
-                            break;
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                if (ip == null)
-                {
-                    error = (byte)NetworkError.DNSFailure;
-                    return 0;
-                }
+                error = (byte)NetworkError.DNSFailure;
+                return 0;
             }
             if (port <= 0 || port > 65535)
             {
@@ -181,7 +166,7 @@ namespace UnityEngine.Networking
                     return 0;
                 }
                 Connection connection = new Connection();
-                connection.m_Id = host.m_NextConnectionId++;
+                connection.m_Id = s_NextConnectionId++;
                 connection.m_Remote = new IPEndPoint(ip, port);
                 connection.m_StartedMs = s_Clock.ElapsedMilliseconds;
                 connection.m_LastRequestMs = connection.m_StartedMs;
@@ -332,7 +317,7 @@ namespace UnityEngine.Networking
                     if (connection == null)
                     {
                         connection = new Connection();
-                        connection.m_Id = host.m_NextConnectionId++;
+                        connection.m_Id = s_NextConnectionId++;
                         connection.m_Remote = from;
                         connection.m_RemoteId = senderId;
                         connection.m_Connected = true;

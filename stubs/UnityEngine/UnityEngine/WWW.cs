@@ -53,8 +53,6 @@ namespace UnityEngine
             m_IsDone = true;
         }
 
-        public bool isDone { get { return m_IsDone; } }
-
         // The reply's body; empty until done.
         public string text { get { return m_IsDone ? m_Text : string.Empty; } }
 
