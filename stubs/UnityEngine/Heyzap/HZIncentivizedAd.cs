@@ -7,36 +7,26 @@ namespace Heyzap
     /// </summary>
     public static class HZIncentivizedAd
     {
-        private static AdDisplayListener s_Listener;
-        private static bool s_Fetched;
-
-        static HZIncentivizedAd()
-        {
-            HeyzapAds.ClearedState += () =>
-            {
-                s_Listener = null;
-                s_Fetched = false;
-            };
-        }
+        private static readonly FetchedAd s_Ad = new FetchedAd("rewarded video", "incentivized_result_complete");
 
         public static void Fetch()
         {
-            s_Fetched = true;
+            s_Ad.m_Fetched = true;
         }
 
         public static void SetDisplayListener(AdDisplayListener listener)
         {
-            s_Listener = listener;
+            s_Ad.m_Listener = listener;
         }
 
         public static bool IsAvailable()
         {
-            return HeyzapAds.s_Started && s_Fetched;
+            return s_Ad.IsAvailable();
         }
 
         public static void Show()
         {
-            HeyzapAds.ShowAd("rewarded video", IsAvailable(), () => s_Listener, "incentivized_result_complete");
+            s_Ad.Show();
         }
     }
 }
