@@ -1,9 +1,8 @@
-// Runs the scene's frames and carries out the start's commands (press, set, call, click, drag, key,
+// Runs the scene's frames and carries out the start's commands (press, set, click, drag, key, turn,
 // wait, show, quit) as a player would. Used by play/ in real time and by the tests in simulated time.
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -64,7 +63,6 @@ namespace Play
                 {
                     case "press": Press(words[1]); break;
                     case "set": Set(words[1], string.Join(" ", words, 2, words.Length - 2)); break;
-                    case "call": Call(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null); break;
                     case "click": Click(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3])); break;
                     case "drag": Drag(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4]), int.Parse(words[5])); break;
                     case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
@@ -75,7 +73,7 @@ namespace Play
                     default: Out.WriteLine("unknown command: " + words[0]); break;
                 }
             }
-            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is MissingMemberException)
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
             {
                 Out.WriteLine("bad command: " + line + " (" + e.Message + ")");
             }
@@ -154,45 +152,6 @@ namespace Play
                 Out.WriteLine(name + " holds no value to set");
             }
             Frame();
-        }
-
-        public void Call(string name, string method, string argument)
-        {
-            GameObject target = Find(name);
-            foreach (Component component in target.GetComponentsInChildren<Component>(true))
-            {
-                if (component.gameObject != target)
-                {
-                    continue;
-                }
-                foreach (MethodInfo info in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
-                {
-                    ParameterInfo[] parameters = info.GetParameters();
-                    // One parameter takes the whole rest of the line; several take one word each.
-                    string[] words = argument == null ? new string[0] : parameters.Length > 1 ? argument.Split(' ') : new[] { argument };
-                    if (info.Name != method || parameters.Length != words.Length)
-                    {
-                        continue;
-                    }
-                    object[] args = new object[words.Length];
-                    for (int i = 0; i < words.Length; i++)
-                    {
-                        args[i] = Convert.ChangeType(words[i], parameters[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                    object result = info.Invoke(component, args);
-                    if (result is System.Collections.IEnumerator routine && component is MonoBehaviour behaviour)
-                    {
-                        behaviour.StartCoroutine(routine);
-                    }
-                    else if (result != null)
-                    {
-                        Out.WriteLine(result);   // e.g. the key of GenerateRandomMatchKey
-                    }
-                    Frame();
-                    return;
-                }
-            }
-            throw new MissingMemberException(name + " has no public method " + method);
         }
 
         Vector3 CellScreenPoint(int grid, int col, int row)

@@ -209,6 +209,7 @@ namespace Play
             feedback.m_FeedbackText = Label("ConnectionText", feedback.transform, "");
             feedback.gameObject.SetActive(false);
             net.m_ConnectionFeedback = feedback;
+            net.m_ShowReconnectionProcess = true;
 
             // Settings screen.
             GameObject settingsObj = Obj("SettingsUI", canvas.transform);
@@ -235,6 +236,16 @@ namespace Play
             Button("RulesOkButton", rulesObj.transform, "Ok", () => { game.SendCustomRulesToAnalytics(); rulesObj.SetActive(false); });
             rulesObj.SetActive(false);
             Button("RulesButton", menuButtons.transform, "Rules", () => rulesObj.SetActive(true));
+
+            // Online panel: shown when the server is well ("Done"); a quick, custom or friend game.
+            GameObject onlineObj = Obj("OnlinePanel", canvas.transform);
+            Button("QuickMatchButton", onlineObj.transform, "Quick match", game.StartGameOnline);
+            Button("CustomGameButton", onlineObj.transform, "Custom game (my rules)", game.StartCustomGameOnline);
+            InputField matchKey = Obj("MatchKeyInput", onlineObj.transform).AddComponent<InputField>();
+            Button("NewKeyButton", onlineObj.transform, "New key", () => matchKey.text = game.GenerateRandomMatchKey());
+            Button("CreateFriendGameButton", onlineObj.transform, "Create a friend game", () => game.CheckMatchKey(matchKey.text, "MatchKeyAccepted", "MatchKeyRefused"));
+            Button("JoinFriendGameButton", onlineObj.transform, "Join a friend game", () => game.JoinGameOnlineVSFriend(matchKey.text));
+            onlineObj.SetActive(false);
 
             // Unlocks (remove-ads purchase) and the ads manager.
             GameObject unlocksObj = Obj("UnlocksUI", canvas.transform);
@@ -286,6 +297,7 @@ namespace Play
             Action backToMenu = () =>
             {
                 popup.gameObject.SetActive(false);
+                onlineObj.SetActive(false);
                 menuButtons.SetActive(true);
                 game.BackToMainMenu();
             };
@@ -296,6 +308,9 @@ namespace Play
             fsm.On("Win", ads.ShowInterstitial);
             fsm.On("Loss", ads.ShowInterstitial);
             fsm.On("GoOnline", game.CheckServerStatus);
+            fsm.On("Done", () => onlineObj.SetActive(true));
+            fsm.On("GameCreated", () => onlineObj.SetActive(false));
+            fsm.On("MatchKeyAccepted", () => game.StartCustomGameVSFriend(matchKey.text));
             fsm.On("GoStartGame", game.StartGameOnline);
             fsm.On("GoUpdate", game.OpenUpdateLink);
             AnalyticsPMAction analytics = new AnalyticsPMAction();

@@ -37,10 +37,10 @@ public class GameRulesUI : MonoBehaviour
 
 	private void OnDisable()
 	{
-		m_AdjacencyToggle.onValueChanged.RemoveAllListeners();
-		m_RepeatShotToggle.onValueChanged.RemoveAllListeners();
-		m_ShotCountDropdown.onValueChanged.RemoveAllListeners();
-		m_ShipsDropdown.onValueChanged.RemoveAllListeners();
+		m_AdjacencyToggle.onValueChanged.RemoveListener(OnAdjacencyToggle);
+		m_RepeatShotToggle.onValueChanged.RemoveListener(OnRepeatShotToggle);
+		m_ShotCountDropdown.onValueChanged.RemoveListener(OnShotCountDropdown);
+		m_ShipsDropdown.onValueChanged.RemoveListener(OnShipsDropdown);
 	}
 
 	// UnityEvents subscribe to these two to save results in PlayerPrefs.

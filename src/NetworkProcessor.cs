@@ -789,15 +789,15 @@ public class NetworkProcessor : MonoBehaviour
 
         if (m_OpponentConnectionConfirmed)
         {
-            if (m_ShowReconnectionProcess)
-            {
-                m_ConnectionFeedback.SetFeedback("Connection restored.");
-            }
-
             if (m_ResendCoroutine != null)
                 StopCoroutine(m_ResendCoroutine);
 
             m_ResendCoroutine = StartCoroutine(ResendP2PCoroutine(outgoingCounterBeforeDisconnect));
+
+            if (m_ShowReconnectionProcess)
+            {
+                m_ConnectionFeedback.SetFeedback("Connection restored.");
+            }
 
             yield return Yielders.Seconds(1.0f);
             m_ConnectionFeedback.HideFeedback();

@@ -55,7 +55,7 @@ namespace Tests
         static Driver StartPlacement(string prefsFile = null)
         {
             Driver driver = TestScene.Start(null, prefsFile);
-            driver.Execute("call GameManager StartGameAgainstAI");
+            driver.Execute("press PlayAIButton");
             driver.Run(2.5f);
             return driver;
         }
@@ -63,7 +63,7 @@ namespace Tests
         static Driver StartBattle(string prefsFile = null)
         {
             Driver driver = StartPlacement(prefsFile);
-            driver.Execute("call PlacementControls ConfirmPlacement");
+            driver.Execute("press ConfirmButton");
             RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
             return driver;
         }
@@ -97,11 +97,7 @@ namespace Tests
         public void PlacementReshufflesThenRotatesDragsAndConfirms()
         {
             Driver driver = TestScene.Start();
-            HashSet<GridCell> before = ShipCells(Game.m_Player1);
-            driver.Execute("call GameManager RandomizePlayerShips");
-            Assert.False(before.SetEquals(ShipCells(Game.m_Player1)));
-
-            driver.Execute("call GameManager StartGameAgainstAI");
+            driver.Execute("press PlayAIButton");
             int layouts = 0;
             for (HashSet<GridCell> last = ShipCells(Game.m_Player1); !GameLinker.Instance.m_MainMenu.m_PlacementButtons.activeSelf; )
             {
@@ -111,6 +107,9 @@ namespace Tests
                 last = now;
             }
             Assert.Equal(4, layouts);
+            HashSet<GridCell> before = ShipCells(Game.m_Player1);
+            driver.Execute("press RandomizeButton");
+            Assert.False(before.SetEquals(ShipCells(Game.m_Player1)));
 
             Ship ship = PlaceOnlyShip(2, 5, 5, new GridVector(1, 0));
             driver.Execute("click 1 5 5");
@@ -122,7 +121,7 @@ namespace Tests
             Assert.Same(Grid1.Cell(2, 2), ship.Cell);
             Assert.Same(other, Grid1.Cell(7, 7).m_Ship);
 
-            driver.Execute("call PlacementControls ConfirmPlacement");
+            driver.Execute("press ConfirmButton");
             driver.Run(1f);
             Assert.False(GameLinker.Instance.m_MainMenu.m_PlacementButtons.activeSelf);
             Assert.True(GameLinker.Instance.m_BattleHUD.gameObject.activeSelf);
@@ -174,7 +173,7 @@ namespace Tests
             driver.Run(1f);
             Assert.NotEqual(lastAd, PlayerPrefs.GetString("ADS:LastInterstitialDate"));
             Assert.False(GameLinker.Instance.m_BattleHUD.gameObject.activeSelf);
-            driver.Execute("call GameManager StartGameAgainstAI");
+            driver.Execute("press PlayAIButton");
             driver.Run(2.5f);
             Assert.True(GameLinker.Instance.m_MainMenu.m_PlacementButtons.activeSelf);
         }
@@ -202,9 +201,9 @@ namespace Tests
 
         static void StartBattleAgain(Driver driver)
         {
-            driver.Execute("call GameManager StartGameAgainstAI");
+            driver.Execute("press PlayAIButton");
             driver.Run(2.5f);
-            driver.Execute("call PlacementControls ConfirmPlacement");
+            driver.Execute("press ConfirmButton");
             RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
         }
 
@@ -235,7 +234,7 @@ namespace Tests
             // Dealt fleets never touch when adjacency is off.
             for (int deal = 0; deal < 5; deal++)
             {
-                driver.Execute("call GameManager RandomizePlayerShips");
+                driver.Execute("press RandomizeButton");
                 foreach (Ship s in Game.m_Player1.m_Ships)
                 {
                     Assert.DoesNotContain(Grid1.GetSurroundingCells(s, false, true, null), c => c.m_Ship != null && c.m_Ship != s);

@@ -150,25 +150,34 @@ namespace Tests
         {
             Driver driver = Launch();
             Assert.Contains("Heyzap: banner shown", m_Log.ToString());
-            Do(driver, "call AdsManager ShowInterstitial");
+            ShowResult(driver);
             Assert.False(PlayerPrefs.HasKey("ADS:LastInterstitialDate"));
             Assert.Contains("FSM Canvas: AdFinished", m_Log.ToString());
 
             PlayerPrefs.SetString("ADS:LastInterstitialDate", DateTime.Now.AddMinutes(-4).ToString());
             driver = Launch();
-            Do(driver, "press PlayAIButton", "call AdsManager ShowInterstitial");
+            Do(driver, "press PlayAIButton");
+            ShowResult(driver);
             Assert.Contains("Heyzap: showing interstitial ad", m_Log.ToString());
             Assert.False(driver.Find("MenuButtons").activeSelf);
             Do(driver, "wait 0.2");
             Assert.True(driver.Find("MenuButtons").activeSelf);
             Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("ADS:LastInterstitialDate")) < TimeSpan.FromMinutes(1));
-            Do(driver, "call AdsManager ShowRegularVideo");
+            Ads.ShowRegularVideo();   // no control of the scripts calls it
             Assert.DoesNotContain("showing video ad", m_Log.ToString());
 
             PlayerPrefs.SetString("ADS:LastInterstitialDate", DateTime.Now.AddMinutes(-4).ToString());
             driver = Launch();
-            Do(driver, "call AdsManager ShowRegularVideo", "wait 0.2");
+            Ads.ShowRegularVideo();
+            Do(driver, "wait 0.2");
             Assert.Contains("Heyzap: showing video ad", m_Log.ToString());
+        }
+
+        // The result panel of a game (lost to Bob), then the player's tap on it: "Loss" shows an interstitial.
+        static void ShowResult(Driver driver)
+        {
+            GameManager.Instance.m_CongratsUI.Display(false, "Bob", false);
+            driver.Execute("press CongratsUI");
         }
 
         [Fact]
@@ -256,6 +265,16 @@ namespace Tests
             Do(driver, "press RulesButton", "set RepeatShotToggle on");
             Assert.Contains("RepeatShotToggle: icon On", driver.Show());
             Assert.Contains("AdjacencyToggle: icon Off", driver.Show());
+        }
+
+        [Fact]
+        public void RuleIconsFollowTheirTogglesAfterTheScreenIsReopened()
+        {
+            Driver driver = Launch();
+            Do(driver, "press RulesButton", "press RulesOkButton", "press RulesButton", "press ClassicModeButton");
+            Assert.Contains("RepeatShotToggle: icon On", driver.Show());
+            Do(driver, "press FastModeButton");
+            Assert.Contains("RepeatShotToggle: icon Off", driver.Show());
         }
 
         [Fact]

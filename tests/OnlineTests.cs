@@ -4,8 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -80,12 +80,13 @@ namespace Tests
         {
             int server = StartServer();
             StartGame("Ann", server);
-            m_Driver.Execute("call GameManager StartGameOnline");
+            GoOnline("QuickMatchButton");
             Until(() => Logs.Contains("[Network] Find Game Ping"), "waiting for an opponent");
             Assert.Contains("Searching for opponent...", m_Seen);
             Proc bob = StartOther("Bob", server, true);
 
             Until(() => Active("BattleBriefingUI"), "the match");
+            Assert.False(Active("OnlinePanel"));
             Assert.Contains("Connecting to opponent...", m_Seen);
             Assert.Contains("P2P Message PlayerInfo sent", Logs);
             Assert.Contains("Received P2P message: PlayerInfo", Logs);
@@ -142,21 +143,23 @@ namespace Tests
         {
             int server = StartServer();
             StartGame("Ann", server);
-            GameManager game = GameManager.Instance;
-            string key = game.GenerateRandomMatchKey();
-            Assert.Matches("^(Aroma|Banana|Coconut|Lemonade|Octopus|Peanut|Torpedo)[0-9]{3}$", key);
-            game.CheckMatchKey("abc", "KeyOk", "KeyBad");
-            Until(() => Count("FSM Canvas: KeyBad") == 1, "a short key refused");
+            m_Driver.Press("PlayOnlineButton");
+            Until(() => Active("OnlinePanel"), "the online panel");
+            m_Driver.Execute("set MatchKeyInput abc");
+            m_Driver.Press("CreateFriendGameButton");
+            Until(() => Logs.Contains("FSM Canvas: MatchKeyRefused"), "a short key refused");
             Assert.Equal("The password is too small - please use at least 4 characters.", Text("PopupText"));
             m_Driver.Press("PopupButton1");
+            m_Driver.Key(KeyCode.Escape);
+            Assert.False(Active("OnlinePanel"));
 
             // A custom game: whoever joins plays by its rules.
             foreach (string c in new[] { "press RulesButton", "set AdjacencyToggle on", "set RepeatShotToggle on", "set ShotCountDropdown 2",
-                "set ShipsDropdown 1", "press RulesOkButton", "call GameManager StartCustomGameOnline" })
+                "set ShipsDropdown 1", "press RulesOkButton" })
                 m_Driver.Execute(c);
-            Until(() => !KeyFree(server, ""), "the custom game waiting");
+            Waiting(() => GoOnline("CustomGameButton"));
             Proc bob = StartOther("Bob", server, false);
-            bob.Send("call GameManager StartGameOnline");
+            GoOnline(bob, "QuickMatchButton");
             Until(() => Active("BattleBriefingUI"), "the custom game");
             Briefing("Ann", "Bob", "Yes", "Yes", "3", "5-4-3-3-2");
             Until(() => bob.Err.Contains("FSM Canvas: GameCreated"), "Bob's briefing");
@@ -168,21 +171,34 @@ namespace Tests
             bob.Send("press PopupButton1");
             Pump(5f);
 
-            // A friend game: a free key, then only the friend with that key is matched.
-            game.CheckMatchKey(key, "KeyOk", "KeyBad");
-            Until(() => Count("FSM Canvas: KeyOk") == 1, "a free key accepted");
-            m_Driver.Execute("call GameManager StartCustomGameVSFriend " + key);
-            Until(() => !KeyFree(server, key), "the friend game waiting");
-            game.CheckMatchKey(key, "KeyOk", "KeyBad");
-            Until(() => Count("FSM Canvas: KeyBad") == 2, "a key in use refused");
+            // A friend game: a new key, then only the friend with that key is matched.
+            Waiting(() =>
+            {
+                GoOnline("NewKeyButton");
+                m_Driver.Press("CreateFriendGameButton");
+            });
+            string key = m_Driver.Find("MatchKeyInput").GetComponent<UnityEngine.UI.InputField>().text;
+            Assert.Matches("^(Aroma|Banana|Coconut|Lemonade|Octopus|Peanut|Torpedo)[0-9]{3}$", key);
+            m_Driver.Press("CreateFriendGameButton");
+            Until(() => Count("FSM Canvas: MatchKeyRefused") == 2 && Active("PopupUI"), "a key in use refused");
             Assert.Equal("This password is currently in use by another online player - please chose another one.", Text("PopupText"));
             m_Driver.Press("PopupButton1");
-            Assert.Equal(-1, TryJoin(server, ""));
-            Assert.Equal(-1, TryJoin(server, key + "x"));
-            bob.Send("call GameManager JoinGameOnlineVSFriend " + key);
+            Proc cid = StartOther("Cid", server, false);
+            GoOnline(cid, "QuickMatchButton");
+            Until(() => cid.Err.Contains("[Network] Find Game Ping"), "Cid waiting, not matched with the friend game");
+            GoOnline(bob, "JoinFriendGameButton", key);
             Until(() => Active("BattleBriefingUI"), "the friend game");
             Briefing("Ann", "Bob", "Yes", "Yes", "3", "5-4-3-3-2");
             Assert.Equal("1 victories, 0 defeats", Text("OpponentStats"));
+            Assert.DoesNotContain("FSM Canvas: GameCreated", cid.Err);
+        }
+
+        // Runs the action (a search) and returns once the server has been asked again, so this game waits there.
+        void Waiting(Action search)
+        {
+            int pings = Count("[Network] Find Game Ping");
+            search();
+            Until(() => Count("[Network] Find Game Ping") > pings, "the search waiting on the server");
         }
 
         // ---- 4. Leaving ----
@@ -191,15 +207,15 @@ namespace Tests
         {
             int server = StartServer();
             StartGame("Ann", server);
-            m_Driver.Execute("call GameManager StartGameOnline");
-            Until(() => Logs.Contains("[Network] Find Game Ping") && !KeyFree(server, ""), "the search");
+            Waiting(() => GoOnline("QuickMatchButton"));
             m_Driver.Key(KeyCode.Escape);
-            Until(() => KeyFree(server, ""), "the search stopped on the server");
+            Assert.False(Active("OnlinePanel"));
+            Until(() => m_Server.Err.Contains("StopFindingGame"), "the search stopped on the server");
             Pump(3f);   // the network processor resets itself 2 s after leaving
 
             // Back during a match: a loss here, a win and the news there.
             Proc bob = StartOther("Bob", server, false);
-            Match(server, () => bob.Send("call GameManager StartGameOnline"), 1);
+            Match(() => GoOnline(bob, "QuickMatchButton"), 1);
             m_Driver.Key(KeyCode.Escape);
             Assert.Equal(1, PlayerPrefs.GetInt("P:Losses"));
             Until(() => Shows(bob, "PopupText: Your opponent has surrendered! The victory is yours."), "Bob told");
@@ -208,7 +224,7 @@ namespace Tests
             Pump(5f);
 
             // The other quits the app during a match.
-            Match(server, () => bob.Send("call GameManager StartGameOnline"), 2);
+            Match(() => GoOnline(bob, "QuickMatchButton"), 2);
             bob.Send("quit");
             Until(() => Active("PopupUI") && Text("PopupText") == "Your opponent has surrendered! The victory is yours.", "the forfeit");
             Assert.Equal(1, PlayerPrefs.GetInt("P:Wins"));
@@ -216,34 +232,60 @@ namespace Tests
             m_Driver.Press("PopupButton1");
             Pump(5f);
 
-            // The other stops playing (its process ends) during the battle.
-            Proc cid = Match(server, () => StartOther("Cid", server, true), 1);
+            // The other game ends (its process is killed) during the battle: the link is lost for good.
+            Proc cid = Match(() => StartOther("Cid", server, true), 1);
             m_Driver.Press("BriefingOkButton");
             Until(() => Active("PlacementButtons"), "placement");
             m_Driver.Press("ConfirmButton");
             Until(() => Text("GameStatus") == "Your turn" && GameLinker.Instance.m_HitControls.enabled, "the battle");
             Until(() => cid.Err.Contains("[Network] Check turn"), "Cid's board on the server");
             cid.Stop();
-            Fire(new GridVector(0, 0));
-            Until(() => GameLinker.Instance.m_HitControls.enabled, "the second shot");
-            Fire(new GridVector(1, 0));
-            Until(() => Active("PopupUI"), "the opponent declared inactive", 60);
-            Assert.Equal("The enemy commander has abandonned his men! The victory is yours.", Text("PopupText"));
+            Until(() => Active("PopupUI"), "the connection given up");
+            Assert.Contains("Connection to opponent lost - reconnecting...", m_Seen);
+            Assert.Equal("Connection to the opponent was lost, and could not be restored. The victory is yours.", Text("PopupText"));
             m_Driver.Press("PopupButton1");
             Assert.Equal(2, PlayerPrefs.GetInt("P:Wins"));
         }
 
         // Ann searches first, then the other; returns once both show the briefing.
-        Proc Match(int server, Func<Proc> other, int nth)
+        Proc Match(Func<Proc> other, int nth)
         {
-            m_Driver.Execute("call GameManager StartGameOnline");
-            Until(() => !KeyFree(server, ""), "the search");
+            Waiting(() => GoOnline("QuickMatchButton"));
             Proc p = other();
             Until(() => Active("BattleBriefingUI") && Count(p.Err, "FSM Canvas: GameCreated") == nth, "the match");
             return p;
         }
 
-        // ---- 5. Demo mode ----
+        // ---- 5. A lost connection ----
+        [Fact]
+        public void APausedGameIsReconnectedAndTheMissedMessagesResent()
+        {
+            int server = StartServer();
+            StartGame("Ann", server);
+            Proc bob = Match(() => StartOther("Bob", server, true), 1);
+            m_Driver.Press("BriefingOkButton");
+            Until(() => Active("PlacementButtons"), "placement");
+            m_Driver.Press("ConfirmButton");
+            Until(() => Text("GameStatus") == "Your turn" && GameLinker.Instance.m_HitControls.enabled, "the battle");
+
+            Stopwatch paused = Stopwatch.StartNew();
+            Assert.Equal(0, kill(bob.Pid, 19));   // SIGSTOP, as kill -STOP does
+            Until(() => m_Seen.Contains("Connection to opponent lost - reconnecting..."), "the lost connection noticed");
+            GridVector water = new GridVector(0, 0);
+            Fire(water);   // sent once the link is back
+            Until(() => paused.Elapsed.TotalSeconds > 2.5, "the pause");
+            Assert.Equal(0, kill(bob.Pid, 18));   // SIGCONT
+            Until(() => m_Seen.Contains("Connection restored."), "the connection restored");
+            Until(() => "oX".Contains(GridChar(ShowOf(bob), 1, water)), "the shot seen by Bob");
+            Fire(new GridVector(0, 1));
+            Until(() => Text("GameStatus") == "Bob's turn", "the turn passing");
+            Until(() => Text("GameStatus") == "Your turn", "Bob's turn played");
+        }
+
+        [DllImport("libc")]
+        static extern int kill(int pid, int signal);
+
+        // ---- 6. Demo mode ----
         [Fact]
         public void DemoGamesFindEachOtherAndPlayOn()
         {
@@ -264,6 +306,13 @@ namespace Tests
         }
 
         // ---- the game here ----
+        void GoOnline(string button)
+        {
+            m_Driver.Press("PlayOnlineButton");
+            Until(() => Active("OnlinePanel"), "the online panel");
+            m_Driver.Press(button);
+        }
+
         void StartGame(string name, int serverPort, bool demo = false) =>
             m_Driver = TestScene.Start(new SceneOptions { ServerUrl = Url(serverPort), Demo = demo }, NewPrefs(name));
 
@@ -332,6 +381,17 @@ namespace Tests
             return p;
         }
 
+        // The other game presses Play online, then (with the match key typed in) a button of the online panel once it shows.
+        Proc GoOnline(Proc p, string button, string key = null)
+        {
+            int done = Count(p.Err, "FSM Canvas: Done");
+            p.Send("press PlayOnlineButton");
+            Until(() => Count(p.Err, "FSM Canvas: Done") > done, p.Name + "'s online panel");
+            if (key != null)
+                p.Send("set MatchKeyInput " + key);
+            return p.Send("press " + button);
+        }
+
         // Asks the other game for its screen and waits for the whole of it.
         string ShowOf(Proc p)
         {
@@ -368,33 +428,15 @@ namespace Tests
         }
 
         // ---- the server ----
+        Proc m_Server;   // the last one started
+
         int StartServer(params string[] options)
         {
             int port = FreePort();
-            Proc server = Start("server", "Server.dll", "--port " + port + " " + string.Join(" ", options));
+            Proc server = m_Server = Start("server", "Server.dll", "--port " + port + " " + string.Join(" ", options));
             for (Stopwatch clock = Stopwatch.StartNew(); !server.Out.Contains("listening on"); Thread.Sleep(20))
                 Assert.True(clock.Elapsed.TotalSeconds < 20 && !server.Exited, "server did not start: " + server.Err);
             return port;
-        }
-
-        static JObject Post(int port, string msgtype, JObject msg)
-        {
-            using (HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }))
-            {
-                FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "msgtype", msgtype }, { "jsondata", msg.ToString() } });
-                return JObject.Parse((string)JObject.Parse(client.PostAsync(Url(port), form).Result.Content.ReadAsStringAsync().Result)["jsondata"]);
-            }
-        }
-
-        // Whether no player waits with that key ("": a quick match), as the server answers CheckMatchKey.
-        static bool KeyFree(int port, string key) => (bool)Post(port, "CheckMatchKey", new JObject { ["matchkey"] = key })["yes"];
-
-        // Another player looks for a game with that key (and stops); returns the game id it was given.
-        static int TryJoin(int port, string key)
-        {
-            JObject reply = Post(port, "FindGame", new JObject { ["playerip"] = "127.0.0.1", ["playerport"] = FreePort(), ["matchkey"] = key });
-            Post(port, "StopFindingGame", new JObject { ["playerid"] = reply["playerid"] });
-            return (int)reply["gameid"];
         }
 
         static string Url(int port) => "http://127.0.0.1:" + port + "/";
@@ -447,6 +489,7 @@ namespace Tests
             public string Out { get { lock (m_Out) return m_Out.ToString(); } }
             public string Err { get { lock (m_Err) return m_Err.ToString(); } }
             public bool Exited => m_Process.HasExited;
+            public int Pid => m_Process.Id;
 
             public Proc Send(string line)
             {

@@ -40,9 +40,9 @@ namespace UnityEngine.Events
             m_Listeners.Add(call);
         }
 
-        public void RemoveAllListeners()
+        public void RemoveListener(UnityAction<T0> call)
         {
-            m_Listeners.Clear();
+            m_Listeners.Remove(call);
         }
 
         public void Invoke(T0 arg0)

@@ -12,14 +12,18 @@ namespace UnityEngine.Networking
     // receiver's connection id (4 bytes, 0 when not known yet), the channel (1 byte); data packets
     // then carry the bytes. A connection is known at each end by its own id and by the remote id.
     // Connect resends its request every 0.1 s until the peer accepts (or gives up after 20 s with
-    // a DisconnectEvent, error Timeout). A background thread per host reads the socket; events wait
-    // in one queue that Receive empties one at a time.
+    // a DisconnectEvent, error Timeout). As with the engine's transport, a connected end sends a
+    // keep-alive when it has sent nothing for the config's PingTimeout, and a connection that hears
+    // nothing from its peer for DisconnectTimeout ends with a DisconnectEvent (error Timeout). A
+    // background thread per host reads the socket; events wait in one queue that Receive empties
+    // one at a time.
     public static class NetworkTransport
     {
         const byte k_Connect = 1;
         const byte k_Accept = 2;
         const byte k_Data = 3;
         const byte k_Disconnect = 4;
+        const byte k_KeepAlive = 5;
         const int k_HeaderSize = 10;
         const long k_ConnectResendMs = 100;
         const long k_ConnectGiveUpMs = 20000;
@@ -32,6 +36,8 @@ namespace UnityEngine.Networking
             public bool m_Connected;
             public long m_StartedMs;
             public long m_LastRequestMs;
+            public long m_LastHeardMs;
+            public long m_LastSentMs;
         }
 
         class Host
@@ -40,6 +46,8 @@ namespace UnityEngine.Networking
             public UdpClient m_Socket;
             public int m_ChannelCount;
             public int m_PacketSize;
+            public long m_PingTimeoutMs;
+            public long m_DisconnectTimeoutMs;
             public volatile bool m_Closed;
             public readonly Dictionary<int, Connection> m_Connections = new Dictionary<int, Connection>();
         }
@@ -59,6 +67,7 @@ namespace UnityEngine.Networking
         static readonly Queue<NetEvent> s_Events = new Queue<NetEvent>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static Timer s_Timer;
+        static long s_LastTickMs;
         // Connection ids are unique in the process, so a late packet of an earlier host's connection
         // never matches a connection of a later host on the same port.
         static int s_NextConnectionId = 1;
@@ -99,6 +108,8 @@ namespace UnityEngine.Networking
             host.m_Socket = socket;
             host.m_ChannelCount = topology.m_DefaultConfig.m_Channels.Count;
             host.m_PacketSize = topology.m_DefaultConfig.PacketSize;
+            host.m_PingTimeoutMs = topology.m_DefaultConfig.PingTimeout;
+            host.m_DisconnectTimeoutMs = topology.m_DefaultConfig.DisconnectTimeout;
             lock (s_Lock)
             {
                 int id = 0;
@@ -208,6 +219,7 @@ namespace UnityEngine.Networking
                     error = (byte)NetworkError.WrongOperation;
                     return false;
                 }
+                connection.m_LastSentMs = s_Clock.ElapsedMilliseconds;
                 error = (byte)NetworkError.Ok;
                 return true;
             }
@@ -321,9 +333,11 @@ namespace UnityEngine.Networking
                         connection.m_Remote = from;
                         connection.m_RemoteId = senderId;
                         connection.m_Connected = true;
+                        connection.m_LastSentMs = s_Clock.ElapsedMilliseconds;
                         host.m_Connections[connection.m_Id] = connection;
                         Enqueue(host.m_Id, NetworkEventType.ConnectEvent, connection.m_Id, 0, null, NetworkError.Ok);
                     }
+                    connection.m_LastHeardMs = s_Clock.ElapsedMilliseconds;
                     // Accepted again if the request came again (the first answer may be lost).
                     SendPacket(host, from, k_Accept, connection.m_Id, senderId, 0, null, 0);
                     break;
@@ -333,10 +347,12 @@ namespace UnityEngine.Networking
                     Connection connection;
                     if (host.m_Connections.TryGetValue(targetId, out connection) && connection.m_Remote.Equals(from))
                     {
+                        connection.m_LastHeardMs = s_Clock.ElapsedMilliseconds;
                         if (!connection.m_Connected)
                         {
                             connection.m_Connected = true;
                             connection.m_RemoteId = senderId;
+                            connection.m_LastSentMs = connection.m_LastHeardMs;
                             Enqueue(host.m_Id, NetworkEventType.ConnectEvent, connection.m_Id, 0, null, NetworkError.Ok);
                         }
                     }
@@ -352,10 +368,18 @@ namespace UnityEngine.Networking
                     Connection connection = FindByRemote(host, from, senderId);
                     if (connection != null && connection.m_Connected && connection.m_Id == targetId)
                     {
+                        connection.m_LastHeardMs = s_Clock.ElapsedMilliseconds;
                         byte[] data = new byte[packet.Length - k_HeaderSize];
                         Array.Copy(packet, k_HeaderSize, data, 0, data.Length);
                         Enqueue(host.m_Id, NetworkEventType.DataEvent, connection.m_Id, channelId, data, NetworkError.Ok);
                     }
+                    break;
+                }
+                case k_KeepAlive:
+                {
+                    Connection connection = FindByRemote(host, from, senderId);
+                    if (connection != null && connection.m_Connected)
+                        connection.m_LastHeardMs = s_Clock.ElapsedMilliseconds;
                     break;
                 }
                 case k_Disconnect:
@@ -381,19 +405,39 @@ namespace UnityEngine.Networking
             return null;
         }
 
-        // Resends pending connection requests; gives up on those unanswered for too long.
+        // Resends pending connection requests; gives up on those unanswered for too long. Sends the
+        // keep-alives, and ends the connected ones that have heard nothing for too long.
         static void OnTimer(object state)
         {
             lock (s_Lock)
             {
                 long now = s_Clock.ElapsedMilliseconds;
+                // When this process was stopped for a while, what the peers sent meanwhile still waits
+                // in the sockets: their silence is counted from now.
+                bool wasStopped = s_LastTickMs > 0 && now - s_LastTickMs > 500;
+                s_LastTickMs = now;
                 foreach (Host host in s_Hosts.Values)
                 {
                     List<int> givenUp = null;
                     foreach (Connection connection in host.m_Connections.Values)
                     {
                         if (connection.m_Connected)
+                        {
+                            if (wasStopped)
+                                connection.m_LastHeardMs = now;
+                            if (now - connection.m_LastHeardMs > host.m_DisconnectTimeoutMs)
+                            {
+                                if (givenUp == null)
+                                    givenUp = new List<int>();
+                                givenUp.Add(connection.m_Id);
+                            }
+                            else if (now - connection.m_LastSentMs >= host.m_PingTimeoutMs)
+                            {
+                                connection.m_LastSentMs = now;
+                                SendPacket(host, connection.m_Remote, k_KeepAlive, connection.m_Id, connection.m_RemoteId, 0, null, 0);
+                            }
                             continue;
+                        }
                         if (now - connection.m_StartedMs > k_ConnectGiveUpMs)
                         {
                             if (givenUp == null)
