@@ -260,6 +260,7 @@ namespace Tests
         [Fact]
         public void APausedGameIsReconnectedAndTheMissedMessagesResent()
         {
+            m_Speed = 5f;   // the shot in the pause comes well before the turn times out
             int server = StartServer();
             StartGame("Ann", server);
             Proc bob = Match(() => StartOther("Bob", server, true), 1);
@@ -277,7 +278,6 @@ namespace Tests
             Assert.Equal(0, kill(bob.Pid, 18));   // SIGCONT
             Until(() => m_Seen.Contains("Connection restored."), "the connection restored");
             Until(() => "oX".Contains(GridChar(ShowOf(bob), 1, water)), "the shot seen by Bob");
-            Fire(new GridVector(0, 1));
             Until(() => Text("GameStatus") == "Bob's turn", "the turn passing");
             Until(() => Text("GameStatus") == "Your turn", "Bob's turn played");
         }

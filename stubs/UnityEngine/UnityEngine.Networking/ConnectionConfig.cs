@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
-    // Settings of a host's connections. The stand-in's transport uses the channels and the packet
-    // size; the other values are only kept.
+    // Settings of a host's connections. The stand-in's transport uses the channels, the packet size,
+    // PingTimeout and DisconnectTimeout (ms); the other values are only kept.
     public class ConnectionConfig
     {
         public uint PingTimeout = 500;
