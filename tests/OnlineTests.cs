@@ -80,8 +80,7 @@ namespace Tests
         {
             int server = StartServer();
             StartGame("Ann", server);
-            GoOnline("QuickMatchButton");
-            Until(() => Logs.Contains("[Network] Find Game Ping"), "waiting for an opponent");
+            Waiting(() => GoOnline("QuickMatchButton"));
             Assert.Contains("Searching for opponent...", m_Seen);
             Proc bob = StartOther("Bob", server, true);
 
@@ -234,10 +233,7 @@ namespace Tests
 
             // The other game ends (its process is killed) during the battle: the link is lost for good.
             Proc cid = Match(() => StartOther("Cid", server, true), 1);
-            m_Driver.Press("BriefingOkButton");
-            Until(() => Active("PlacementButtons"), "placement");
-            m_Driver.Press("ConfirmButton");
-            Until(() => Text("GameStatus") == "Your turn" && GameLinker.Instance.m_HitControls.enabled, "the battle");
+            ToTheBattle();
             Until(() => cid.Err.Contains("[Network] Check turn"), "Cid's board on the server");
             cid.Stop();
             Until(() => Active("PopupUI"), "the connection given up");
@@ -245,6 +241,15 @@ namespace Tests
             Assert.Equal("Connection to the opponent was lost, and could not be restored. The victory is yours.", Text("PopupText"));
             m_Driver.Press("PopupButton1");
             Assert.Equal(2, PlayerPrefs.GetInt("P:Wins"));
+        }
+
+        // From the briefing, the fleet as dealt, to this game's first turn (it waited, so it starts).
+        void ToTheBattle()
+        {
+            m_Driver.Press("BriefingOkButton");
+            Until(() => Active("PlacementButtons"), "placement");
+            m_Driver.Press("ConfirmButton");
+            Until(() => Text("GameStatus") == "Your turn" && GameLinker.Instance.m_HitControls.enabled, "the battle");
         }
 
         // Ann searches first, then the other; returns once both show the briefing.
@@ -264,10 +269,7 @@ namespace Tests
             int server = StartServer();
             StartGame("Ann", server);
             Proc bob = Match(() => StartOther("Bob", server, true), 1);
-            m_Driver.Press("BriefingOkButton");
-            Until(() => Active("PlacementButtons"), "placement");
-            m_Driver.Press("ConfirmButton");
-            Until(() => Text("GameStatus") == "Your turn" && GameLinker.Instance.m_HitControls.enabled, "the battle");
+            ToTheBattle();
 
             Stopwatch paused = Stopwatch.StartNew();
             Assert.Equal(0, kill(bob.Pid, 19));   // SIGSTOP, as kill -STOP does
