@@ -22,6 +22,7 @@ public class CameraController : MonoBehaviour
                 // Following is cleared during the tween and set to the new target only when the
                 // rotation tween completes.
                 m_FollowedTransform = null;
+                DOTween.Kill(transform);
                 transform.DOMove(t.transform.position, m_MoveTime).SetEase(Ease.InOutQuad);
                 transform.DORotate(t.transform.eulerAngles, m_MoveTime).SetEase(Ease.InOutQuad).OnComplete(() => { m_FollowedTransform = t; });
             }

@@ -66,8 +66,12 @@ public class ClassicModeAI : MonoBehaviour{
 
         if(m_InvestigatedHitCell != null){
             target = NextCellToInvestigate();
+            if(target == null){
+                m_InvestigatedHitCell = null;
+            }
         }
-        // Falls back to a random shot when the investigation has no untried neighbour left.
+        // Falls back to a random shot when the investigation has no untried neighbour left; the
+        // investigation is dropped, so the next turn picks an unresolved hit again.
         if(target == null){
             target = RandomCellTarget();
         }
@@ -220,5 +224,6 @@ public class ClassicModeAI : MonoBehaviour{
         m_ConfirmedOrientation.m_Col *= -1;
         m_ConfirmedOrientation.m_Row *= -1;
         m_InvestigatedHitCell = m_InitialInvestigatedHitCell;
+        m_HasReversedOrientation = true;
     }
 }

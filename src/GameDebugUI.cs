@@ -15,7 +15,7 @@ public class GameDebugUI : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		myLastFPSUpdateTime = Time.time ;    
+		myLastFPSUpdateTime = Time.unscaledTime ;    
 	}
 	
 	// Update is called once per frame
@@ -32,13 +32,13 @@ public class GameDebugUI : MonoBehaviour
     void UpdateFPS()
     {
         // Compute FPS and uipdate it every X sec
-        if (Time.time - myLastFPSUpdateTime > 0.5f)
+        if (Time.unscaledTime - myLastFPSUpdateTime > 0.5f)
         {
             // USE UNSCALED TIME FOR THIS IN CASE TIMESCALE <> 1.0f
             float fps = Mathf.Floor(1 / Time.unscaledDeltaTime );
             myFPSText.text = "FPS: " + fps;
 
-            myLastFPSUpdateTime = Time.time;
+            myLastFPSUpdateTime = Time.unscaledTime;
         }
 
 		//Allow the game to record and display Gizmos

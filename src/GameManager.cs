@@ -198,11 +198,11 @@ public class GameManager : SingletonBehaviour<GameManager>
 
     IEnumerator StartGameAgainstAICoroutine()
     {
+        m_CurrentGameLogistics = GameLogistics.AgainstAI;
         yield return StartCoroutine(PlacementPhase());
 
         GameLinker.Instance.m_BattleHUD.gameObject.SetActive(true);
         GameLinker.Instance.m_ScreenManager.ActivateMinicam(true);
-        m_CurrentGameLogistics = GameLogistics.AgainstAI;
         m_AIModeManager.StartNewGame(m_Player1, m_Player2);
     }
 

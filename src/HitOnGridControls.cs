@@ -38,11 +38,11 @@ public class HitOnGridControls : MonoBehaviour
 			//inspect the very first hit, most likely the closer one (the gridcells)
 			Collider first = hitBuffer[0].collider;
 
-			//see if this hit is a grid cell (we know that if we have any hit)
+			//see if this hit is a grid cell (it may be another collider, such as the table)
 			GridCell gridCell = first.GetComponent<GridCell>();
 
 			//but if it is only the opposing player's grid cell, then it's not usable
-			if (gridCell.m_Grid == SingletonBehaviour<GameManager>.Instance.m_Player1.m_GameGrid)
+			if (gridCell != null && gridCell.m_Grid == SingletonBehaviour<GameManager>.Instance.m_Player1.m_GameGrid)
 				return;
 			
 			//we can cache this reference

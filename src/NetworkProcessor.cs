@@ -135,6 +135,13 @@ public class NetworkProcessor : MonoBehaviour
         {
             yield return StartCoroutine(FindGame(createCustomGame, matchKey));
 
+            // FindGame has shown its popup when the server could not be reached: the search ends
+            if (m_NetPlayerId == -1)
+            {
+                m_ConnectionFeedback.HideFeedback();
+                break;
+            }
+
             foundGame = HasFoundGame();
             if (foundGame)
             {
@@ -375,10 +382,10 @@ public class NetworkProcessor : MonoBehaviour
             StopFindingGameMsg msg = new StopFindingGameMsg();
             msg.playerid = m_NetPlayerId;
             StartCoroutine(HttpRequest(NetworkMsgType.StopFindingGame, msg));
-            m_WaitingForGame = false;
             m_NetPlayerId = -1;
             m_GameId = -1;
         }
+        m_WaitingForGame = false;
 
         m_ConnectionFeedback.HideFeedback();
     }
@@ -406,7 +413,10 @@ public class NetworkProcessor : MonoBehaviour
             {
                 YesNoMsg replyMsg = new YesNoMsg();
                 if (!FromJson(m_LastServerMsg.jsondata, replyMsg))
+                {
+                    matchKeyDenied();
                     yield break;
+                }
 
                 if (replyMsg.yes)
                 {
@@ -418,7 +428,11 @@ public class NetworkProcessor : MonoBehaviour
                     matchKeyDenied();
                 }
             }
+            else
+                matchKeyDenied();
         }
+        else
+            matchKeyDenied();
     }
 
     IEnumerator CheckGameOptions()
@@ -538,7 +552,7 @@ public class NetworkProcessor : MonoBehaviour
         yield return StartCoroutine(HttpRequest(NetworkMsgType.ShipPlacement, msg));
 
         // This is debug feedback from the server for the ship placement that was sent
-        if (m_LastWebRequest != null && FromJson(m_LastWebRequest.text, m_LastServerMsg) && m_LastServerMsg.errorstr.Length > 50)
+        if (m_LastWebRequest != null && FromJson(m_LastWebRequest.text, m_LastServerMsg) && m_LastServerMsg.errorstr.Length >= 100)
         {
             LogDebugBoardString(m_LastServerMsg.errorstr);
         }
@@ -764,7 +778,7 @@ public class NetworkProcessor : MonoBehaviour
                 Debug.Log("[Network P2P] - Connection accepted with other player! ConnectionId=" + recConnectionId);
                 break;
             case NetworkEventType.DataEvent:
-                ProcessP2PMessage(recBuffer);
+                ProcessP2PMessage(recBuffer, dataSize);
                 break;
             case NetworkEventType.DisconnectEvent:
                 Debug.Log("[Network P2P] - P2P Disconnection! ConnectionId=" + recConnectionId + " - Error: " + m_LastNetError);
@@ -804,9 +818,9 @@ public class NetworkProcessor : MonoBehaviour
         }
     }
 
-    private void ProcessP2PMessage(byte[] msgBytes)
+    private void ProcessP2PMessage(byte[] msgBytes, int msgSize)
     {
-        string jsonString = Encoding.UTF8.GetString(msgBytes);
+        string jsonString = Encoding.UTF8.GetString(msgBytes, 0, msgSize);
 
         PeerMsg peerMsg = new PeerMsg();
         if (!FromJson(jsonString, peerMsg))

@@ -327,9 +327,7 @@ public class OnlineModeManager : MonoBehaviour
 
     private void RemotePlayerTurn()
     {
-        // The name is joined to the text before localizing, so the whole string is used as the
-        // lookup key.
-        m_BattleHUD.SetGameStatus(Localization.Localize(m_RemotePlayer.m_PlayerName + "'s" + " turn"), false);
+        m_BattleHUD.SetGameStatus(m_RemotePlayer.m_PlayerName + Localization.Localize("'s turn"), false);
 
         m_BattleHUD.SetShotsLeft(SingletonBehaviour<GameManager>.Instance.m_GameRules.m_ShotsPerTurn);
         m_RemotePlayer.m_ShotsThisTurn = 0;

@@ -12,6 +12,10 @@ public class SoundEventsActivation : MonoBehaviour {
         m_EventSounds.disableSounds = true;
 	}
 
+    void OnEnable() {
+        m_EventSounds.disableSounds = true;
+    }
+
     void OnDisable() {
         m_EventSounds.disableSounds = false;
     }

@@ -48,9 +48,9 @@ public class TimeoutUI : MonoBehaviour {
 
     void Update() {
         if (m_IsFrozen) {
-            // Frozen time is added from deltaTime and later taken off real elapsed time, so the
-            // countdown picks up where it stopped.
-            m_FrozenTimeElapsed += Time.deltaTime;
+            // Frozen time is added from unscaledDeltaTime and later taken off real elapsed time, so
+            // the countdown picks up where it stopped.
+            m_FrozenTimeElapsed += Time.unscaledDeltaTime;
             return;
         }
 

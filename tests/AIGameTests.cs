@@ -317,5 +317,51 @@ namespace Tests
             Assert.Equal(new[] { 5 + side, 5 + 2 * side, 5 - side }, shots.Take(3).Select(c => c.m_Coords.m_Col));
             Assert.True(ship.IsSunk);
         }
+
+        [Fact]
+        public void ComputerLeavesAHitWithNoOpenNeighbourForItsOtherHits()
+        {
+            Driver driver = StartBattle();
+            // A ship across (3,5)-(6,5), hit but for (3,5); the computer knows of (5,5), and every cell around it is shot.
+            Ship ship = PlaceOnlyShip(4, 3, 5, new GridVector(1, 0));
+            foreach (int col in new[] { 4, 5, 6 })
+            {
+                Grid1.Cell(col, 5).Hit(true);
+                ship.OnHit();
+            }
+            ClassicModeAI ai = Game.m_AIModeManager.m_ClassicModeAI;
+            ai.ProcessShotFeedback(new ClassicModeShotReport { m_HitSomething = true, m_TargettedCell = Grid1.Cell(5, 5) });
+            // Two ships of two, each with one open cell beside the cell hit next.
+            Ship[] pairs = { Game.CreateShip(Game.m_Player1, Game.FindMatchingShipPrototype(2), Grid1.Cell(1, 1), new GridVector(1, 0), true),
+                             Game.CreateShip(Game.m_Player1, Game.FindMatchingShipPrototype(2), Grid1.Cell(8, 8), new GridVector(-1, 0), true) };
+            int[] missed = { 5, 4, 5, 6, 2, 5, 3, 4, 3, 6, 0, 1, 1, 0, 1, 2, 3, 1, 2, 0, 2, 2, 9, 8, 8, 7, 8, 9, 6, 8, 7, 7, 7, 9 };
+            for (int i = 0; i < missed.Length; i += 2)
+            {
+                Grid1.Cell(missed[i], missed[i + 1]).Hit(false);
+            }
+            HashSet<GridCell> targets = ShipCells(Game.m_Player2);
+            List<GridCell> water = Enumerable.Range(0, 100).Select(i => Grid2.Cell(i % 10, i / 10)).Where(c => !targets.Contains(c)).ToList();
+            for (int turn = 0; turn < 9 && !pairs.All(p => p.IsSunk); turn++)
+            {
+                RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
+                if (turn == 1)
+                {
+                    // The computer's turn on the dead hit is over; now it has hit one cell of each pair.
+                    foreach (Ship pair in pairs)
+                    {
+                        pair.Cell.Hit(true);
+                        pair.OnHit();
+                        ai.ProcessShotFeedback(new ClassicModeShotReport { m_HitSomething = true, m_TargettedCell = pair.Cell });
+                    }
+                }
+                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn].m_Coords.m_Col, water[2 * turn].m_Coords.m_Row));
+                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn + 1].m_Coords.m_Col, water[2 * turn + 1].m_Coords.m_Row));
+                for (float t = 0; t < 15f && !GameLinker.Instance.m_HitControls.enabled; t += Driver.FrameTime)
+                {
+                    driver.Frame();
+                }
+            }
+            Assert.True(pairs.All(p => p.IsSunk));
+        }
     }
 }

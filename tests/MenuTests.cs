@@ -262,6 +262,10 @@ namespace Tests
             driver.Run(1f);
             Assert.True(x < -1f && menu.localPosition.x == 0f);
             Assert.Contains("Title: SEA BATTLE [mesh of 6 vertices: #00FFFFFF #FFFFFFFF]", driver.Show());
+            // A mesh of two quads, first vertex on top and last at the bottom, takes the same gradient.
+            var quads = Enumerable.Range(0, 12).Select(i => new UnityEngine.UI.UIVertex { position = new Vector3(i / 6, i % 6 < 3 ? 1f : 0f, 0f), color = Color.white }).ToList();
+            driver.Find("Title").GetComponent<Bellalin.GradientEffect>().ModifyVertices(quads);
+            Assert.Equal(new Color32[] { Color.white, Color.cyan }, new[] { quads[0].color, quads[11].color });
             Do(driver, "press RulesButton", "set RepeatShotToggle on");
             Assert.Contains("RepeatShotToggle: icon On", driver.Show());
             Assert.Contains("AdjacencyToggle: icon Off", driver.Show());

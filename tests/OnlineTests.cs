@@ -47,7 +47,9 @@ namespace Tests
         [Fact]
         public void ServerStatusGoesOnOrOpensThePopupThatFits()
         {
-            int ok = StartServer(), maintenance = StartServer("--maintenance"), required = StartServer("--required-version", "2"),
+            int ok = StartServer();
+            Proc okServer = m_Server;
+            int maintenance = StartServer("--maintenance"), required = StartServer("--required-version", "2"),
                 advised = StartServer("--last-version", "2"), none = FreePort();
             StartGame("Ann", ok);
             m_Driver.Press("PlayOnlineButton");   // "GoOnline"
@@ -64,6 +66,19 @@ namespace Tests
             Status(required, "The latest version of the game is required to play online. Would you like to update now?", "Yes", "Later");
             m_Driver.Press("PopupButton1");   // "GoUpdate"
             Until(() => Logs.Contains("OpenURL market://details?id=com.Tortarex.Battleships"), "the update link");
+
+            // The server goes down after the status: the search tells it once and ends.
+            StartGame("Ann", ok);
+            m_Driver.Press("PlayOnlineButton");
+            Until(() => Active("OnlinePanel"), "the online panel");
+            okServer.Stop();
+            m_Driver.Press("QuickMatchButton");
+            Until(() => Active("PopupUI"), "the search's popup");
+            Assert.Equal("Failed to reach the server... Has your connection dropped? If not the server may have gone down, please try again later.", Text("PopupText"));
+            m_Driver.Press("PopupButton1");
+            Pump(5f);
+            Assert.Equal(1, Count("[Network] Find game error"));
+            Assert.False(Active("PopupUI") || Active("ConnectionText"));
         }
 
         void Status(int port, string text, string button1, string button2)

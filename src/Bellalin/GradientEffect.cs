@@ -58,7 +58,7 @@ namespace Bellalin
 				for (int i = 0; i < vertexList.Count; i++)
 				{
 					vertex = vertexList[i];
-					vertex.color = (Color)vertex.color * Color.Lerp(top, bottom, (vertex.position.y - bottomY) / uiElementHeight);
+					vertex.color = (Color)vertex.color * Color.Lerp(bottom, top, (vertex.position.y - bottomY) / uiElementHeight);
 					vertexList[i] = vertex;
 				}
 			}

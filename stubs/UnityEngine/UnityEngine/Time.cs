@@ -24,6 +24,12 @@ namespace UnityEngine
             get { return Engine.s_UnscaledDeltaTime; }
         }
 
+        // Unscaled time since the start (in frame steps, as realtimeSinceStartup).
+        public static float unscaledTime
+        {
+            get { return (float)Engine.s_RealTime; }
+        }
+
         // Unscaled time since the start.
         public static float realtimeSinceStartup
         {
