@@ -299,19 +299,12 @@ namespace Tests
             Game.m_AIModeManager.m_ClassicModeAI.ProcessShotFeedback(report);
 
             List<GridCell> shots = new List<GridCell>();
-            HashSet<GridCell> targets = ShipCells(Game.m_Player2);
-            List<GridCell> water = Enumerable.Range(0, 100).Select(i => Grid2.Cell(i % 10, i / 10)).Where(c => !targets.Contains(c)).ToList();
+            List<GridCell> water = Water();
             for (int turn = 0; shots.Count < 3; turn++)
             {
                 Assert.True(turn < 4);
-                RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
-                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn].m_Coords.m_Col, water[2 * turn].m_Coords.m_Row));
-                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn + 1].m_Coords.m_Col, water[2 * turn + 1].m_Coords.m_Row));
-                for (float t = 0; t < 15f && !GameLinker.Instance.m_HitControls.enabled; t += Driver.FrameTime)
-                {
-                    driver.Frame();
-                    shots.AddRange(Enumerable.Range(0, 100).Select(i => Grid1.Cell(i % 10, i / 10)).Where(c => c.AlreadyHit() && c.m_Coords.m_Row == 5 && c.m_Coords.m_Col != 5 && !shots.Contains(c)));
-                }
+                PlayTurn(driver, water, turn, () =>
+                    shots.AddRange(Enumerable.Range(0, 100).Select(i => Grid1.Cell(i % 10, i / 10)).Where(c => c.AlreadyHit() && c.m_Coords.m_Row == 5 && c.m_Coords.m_Col != 5 && !shots.Contains(c))));
             }
             int side = shots[0].m_Coords.m_Col - 5;
             Assert.Equal(new[] { 5 + side, 5 + 2 * side, 5 - side }, shots.Take(3).Select(c => c.m_Coords.m_Col));
@@ -339,11 +332,9 @@ namespace Tests
             {
                 Grid1.Cell(missed[i], missed[i + 1]).Hit(false);
             }
-            HashSet<GridCell> targets = ShipCells(Game.m_Player2);
-            List<GridCell> water = Enumerable.Range(0, 100).Select(i => Grid2.Cell(i % 10, i / 10)).Where(c => !targets.Contains(c)).ToList();
+            List<GridCell> water = Water();
             for (int turn = 0; turn < 9 && !pairs.All(p => p.IsSunk); turn++)
             {
-                RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
                 if (turn == 1)
                 {
                     // The computer's turn on the dead hit is over; now it has hit one cell of each pair.
@@ -354,14 +345,30 @@ namespace Tests
                         ai.ProcessShotFeedback(new ClassicModeShotReport { m_HitSomething = true, m_TargettedCell = pair.Cell });
                     }
                 }
-                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn].m_Coords.m_Col, water[2 * turn].m_Coords.m_Row));
-                driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn + 1].m_Coords.m_Col, water[2 * turn + 1].m_Coords.m_Row));
-                for (float t = 0; t < 15f && !GameLinker.Instance.m_HitControls.enabled; t += Driver.FrameTime)
-                {
-                    driver.Frame();
-                }
+                PlayTurn(driver, water, turn, () => { });
             }
             Assert.True(pairs.All(p => p.IsSunk));
+        }
+
+        // The cells of grid 2 without the computer's ships.
+        static List<GridCell> Water()
+        {
+            HashSet<GridCell> targets = ShipCells(Game.m_Player2);
+            return Enumerable.Range(0, 100).Select(i => Grid2.Cell(i % 10, i / 10)).Where(c => !targets.Contains(c)).ToList();
+        }
+
+        // Once it is the player's turn, two shots at water (the turn's pair of cells), then the frames of the
+        // computer's turn, up to 15 s, with eachFrame after each.
+        static void PlayTurn(Driver driver, List<GridCell> water, int turn, Action eachFrame)
+        {
+            RunUntil(driver, () => GameLinker.Instance.m_HitControls.enabled);
+            driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn].m_Coords.m_Col, water[2 * turn].m_Coords.m_Row));
+            driver.Execute(string.Format("click 2 {0} {1}", water[2 * turn + 1].m_Coords.m_Col, water[2 * turn + 1].m_Coords.m_Row));
+            for (float t = 0; t < 15f && !GameLinker.Instance.m_HitControls.enabled; t += Driver.FrameTime)
+            {
+                driver.Frame();
+                eachFrame();
+            }
         }
     }
 }
