@@ -21,13 +21,13 @@ public class GameRulesUI : MonoBehaviour
 	private void OnEnable()
 	{
 		// Refresh all GameRules from PlayerPrefs
-		SingletonBehaviour<GameManager>.Instance.LoadRulesFromPlayerPrefs();
+		GameManager.Instance.LoadRulesFromPlayerPrefs();
 
 		// Refresh those rules in UI
-		m_RepeatShotToggle.isOn = SingletonBehaviour<GameManager>.Instance.m_GameRules.m_RepeatAfterHit;
-		m_AdjacencyToggle.isOn = SingletonBehaviour<GameManager>.Instance.m_GameRules.m_AdjacentShips;
-		m_ShotCountDropdown.value = m_ShotCountOptions.IndexOf(SingletonBehaviour<GameManager>.Instance.m_GameRules.m_ShotsPerTurn.ToString());
-		m_ShipsDropdown.value = GameRules.m_ShipConfigurations.IndexOf(SingletonBehaviour<GameManager>.Instance.m_GameRules.m_CurrentShipConf);
+		m_RepeatShotToggle.isOn = GameManager.Instance.m_GameRules.m_RepeatAfterHit;
+		m_AdjacencyToggle.isOn = GameManager.Instance.m_GameRules.m_AdjacentShips;
+		m_ShotCountDropdown.value = m_ShotCountOptions.IndexOf(GameManager.Instance.m_GameRules.m_ShotsPerTurn.ToString());
+		m_ShipsDropdown.value = GameRules.m_ShipConfigurations.IndexOf(GameManager.Instance.m_GameRules.m_CurrentShipConf);
 
 		m_AdjacencyToggle.onValueChanged		.AddListener(OnAdjacencyToggle);
 		m_RepeatShotToggle.onValueChanged		.AddListener(OnRepeatShotToggle);
@@ -47,13 +47,13 @@ public class GameRulesUI : MonoBehaviour
 	public void OnAdjacencyToggle(bool value)
 	{
 		PlayerPrefs.SetInt("GR:Adjacent", value ? 1 : 0);
-		SingletonBehaviour<GameManager>.Instance.m_GameRules.m_AdjacentShips = value;
+		GameManager.Instance.m_GameRules.m_AdjacentShips = value;
 	}
 
 	public void OnRepeatShotToggle(bool value)
 	{
 		PlayerPrefs.SetInt("GR:Repeat", value ? 1 : 0);
-		SingletonBehaviour<GameManager>.Instance.m_GameRules.m_RepeatAfterHit = value;
+		GameManager.Instance.m_GameRules.m_RepeatAfterHit = value;
 	}
 
 	// Shots per turn:
@@ -62,7 +62,7 @@ public class GameRulesUI : MonoBehaviour
 		string selectedCountString = m_ShotCountOptions[value];
 		int shotCount = int.Parse(selectedCountString);
 		PlayerPrefs.SetInt("GR:Shots", shotCount);
-		SingletonBehaviour<GameManager>.Instance.m_GameRules.m_ShotsPerTurn = shotCount;
+		GameManager.Instance.m_GameRules.m_ShotsPerTurn = shotCount;
 	}
 
 	// Ship set options:
@@ -72,7 +72,7 @@ public class GameRulesUI : MonoBehaviour
 		string selectedConfString = GameRules.m_ShipConfigurations[value];
 
 		// Again, we could set it here directly, or expose this function via the interface
-		SingletonBehaviour<GameManager>.Instance.ApplyShipConfiguration(selectedConfString);
+		GameManager.Instance.ApplyShipConfiguration(selectedConfString);
 
 		// We store the setting to the rules
 		PlayerPrefs.SetString("GR:ShipConf", selectedConfString);

@@ -42,7 +42,7 @@ public class HitOnGridControls : MonoBehaviour
 			GridCell gridCell = first.GetComponent<GridCell>();
 
 			//but if it is only the opposing player's grid cell, then it's not usable
-			if (gridCell != null && gridCell.m_Grid == SingletonBehaviour<GameManager>.Instance.m_Player1.m_GameGrid)
+			if (gridCell != null && gridCell.m_Grid == GameManager.Instance.m_Player1.m_GameGrid)
 				return;
 			
 			//we can cache this reference
@@ -55,7 +55,7 @@ public class HitOnGridControls : MonoBehaviour
 		//we check for player input (on the correct table) and we fire at the currently hovered cell, if any
 		if (Input.GetKeyUp(m_HitKey) && m_HoveredGridCell != null)
 		{
-			StartCoroutine(SingletonBehaviour<GameManager>.Instance.ProcessShot(SingletonBehaviour<GameManager>.Instance.m_Player1, m_HoveredGridCell));
+			StartCoroutine(GameManager.Instance.ProcessShot(GameManager.Instance.m_Player1, m_HoveredGridCell));
 		}
 	}
 

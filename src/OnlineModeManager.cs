@@ -32,9 +32,9 @@ public class OnlineModeManager : MonoBehaviour
 
     void Awake()
     {
-        m_GameManager = SingletonBehaviour<GameManager>.Instance;
+        m_GameManager = GameManager.Instance;
         m_NetworkProcessor = GetComponent<NetworkProcessor>();
-        m_BattleHUD = SingletonBehaviour<GameLinker>.Instance.m_BattleHUD;
+        m_BattleHUD = GameLinker.Instance.m_BattleHUD;
 
         // Network callbacks
         m_NetCallbacks = new NetworkProcessor.CallbackSet();
@@ -84,7 +84,7 @@ public class OnlineModeManager : MonoBehaviour
             analyticsParam = AnalyticsCustomEventParams.Play_OnlineCustom;
         }
 
-        SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+        GameManager.Instance.SendAnalyticsEventWithComment(
             AnalyticsCustomEvents.Play_Search, analyticsParam);
 
         yield return StartCoroutine(m_NetworkProcessor.FindOpponent(createCustomGame, matchKey));
@@ -97,27 +97,27 @@ public class OnlineModeManager : MonoBehaviour
         m_IsGameStarted = true;
 
         // SHOW BRIEFING SCREEN
-        SingletonBehaviour<GameLinker>.Instance.m_CanvasFSM.Fsm.Event("GameCreated");
+        GameLinker.Instance.m_CanvasFSM.Fsm.Event("GameCreated");
 
-        SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+        GameManager.Instance.SendAnalyticsEventWithComment(
             AnalyticsCustomEvents.Play_Start, analyticsParam);
 
-        BattleBriefingUI briefingUI = SingletonBehaviour<GameLinker>.Instance.m_BattleBriefingUI;
+        BattleBriefingUI briefingUI = GameLinker.Instance.m_BattleBriefingUI;
         briefingUI.gameObject.SetActive(true);
         briefingUI.SetBriefingInfo(m_LocalPlayer, m_RemotePlayer, m_GameManager.m_GameRules);
 
 
         // On timeout the briefing is closed and the placement is forced to confirm, which also
         // ends the wait loop below.
-        SingletonBehaviour<GameLinker>.Instance.m_PlacementTimeoutUI.StartTime(m_PlacementPhaseTimeout, delegate {
+        GameLinker.Instance.m_PlacementTimeoutUI.StartTime(m_PlacementPhaseTimeout, delegate {
             // Called when the time runs out
             briefingUI.gameObject.SetActive(false);
-            SingletonBehaviour<GameLinker>.Instance.m_PlacementControls.ConfirmPlacement();
+            GameLinker.Instance.m_PlacementControls.ConfirmPlacement();
         });
 
         // In online AI mode no person closes the briefing, so it is closed after a random delay of
         // 1.5 to 4 seconds.
-        if (SingletonBehaviour<GameManager>.Instance.m_OnlineAIMode)
+        if (GameManager.Instance.m_OnlineAIMode)
         {
             // Fake an opponent
             yield return Yielders.Seconds(Randomize.Duration(1.5f, 4f));
@@ -133,7 +133,7 @@ public class OnlineModeManager : MonoBehaviour
         yield return StartCoroutine(m_GameManager.PlacementPhase());
 
         // Notify me
-        SingletonBehaviour<GameLinker>.Instance.m_PlacementTimeoutUI.RemoveWarnings();
+        GameLinker.Instance.m_PlacementTimeoutUI.RemoveWarnings();
         // The local ready state is sent before the wait loop so that both sides can exit it,
         // whichever finishes placing first.
         m_NetworkProcessor.NotifyLocalPlayerReady();
@@ -146,24 +146,24 @@ public class OnlineModeManager : MonoBehaviour
             yield return Yielders.Seconds(0.5f);
         }
 
-        SingletonBehaviour<GameLinker>.Instance.m_PlacementTimeoutUI.gameObject.SetActive(false);
+        GameLinker.Instance.m_PlacementTimeoutUI.gameObject.SetActive(false);
         m_NetworkProcessor.m_ConnectionFeedback.HideFeedback();
 
-        SingletonBehaviour<GameLinker>.Instance.m_ScreenManager.Grid2View();
-        SingletonBehaviour<GameLinker>.Instance.m_ScreenManager.ActivateMinicam(true);
+        GameLinker.Instance.m_ScreenManager.Grid2View();
+        GameLinker.Instance.m_ScreenManager.ActivateMinicam(true);
 
         // Start clock sync coroutine
         StartCoroutine(m_NetworkProcessor.StartGame());
 
         // BATTLE PHASE
-        SingletonBehaviour<GameLinker>.Instance.m_BattleHUD.gameObject.SetActive(true);
-        SingletonBehaviour<GameLinker>.Instance.m_TargettingUI.ClearTargets();
+        GameLinker.Instance.m_BattleHUD.gameObject.SetActive(true);
+        GameLinker.Instance.m_TargettingUI.ClearTargets();
 
         // Battle HUD
-        m_BattleHUD.ResetShipList(SingletonBehaviour<GameManager>.Instance.m_ShipComposition);
+        m_BattleHUD.ResetShipList(GameManager.Instance.m_ShipComposition);
 
         // Online AI Mode?
-        if (SingletonBehaviour<GameManager>.Instance.m_OnlineAIMode)
+        if (GameManager.Instance.m_OnlineAIMode)
         {
             // The AI is given the remote grid, which is the grid it fires at for the local player.
             m_OnlineAI.NewGame(m_LocalPlayer, m_RemotePlayer.m_GameGrid);
@@ -210,7 +210,7 @@ public class OnlineModeManager : MonoBehaviour
             if (!CanQuitWithoutForfeit())
             {
                 // Game LOST for me (it would penalize me if I was eligible for ranking; stats not affected for custom games)
-                SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+                GameManager.Instance.SendAnalyticsEventWithComment(
                     AnalyticsCustomEvents.Play_Interrupted, AnalyticsCustomEventParams.Stop_LeaveSurrender);
                 // The loss is recorded before the opponent is told of the forfeit. RegisterWinLoss
                 // also clears m_IsGameStarted.
@@ -228,7 +228,7 @@ public class OnlineModeManager : MonoBehaviour
                 }
 
                 // Game NOT LOST for me (did not penalize me). Either through or ended otherwise.
-                SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+                GameManager.Instance.SendAnalyticsEventWithComment(
                     AnalyticsCustomEvents.Play_Interrupted, AnalyticsCustomEventParams.Stop_LeaveNoSurrender);
                 m_NetworkProcessor.LocalPlayerQuits(false, false);
             }
@@ -239,7 +239,7 @@ public class OnlineModeManager : MonoBehaviour
             m_NetworkProcessor.StopFindingGame();
         }
                
-        SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.gameObject.SetActive(false);
+        GameLinker.Instance.m_BattleTimeoutUI.gameObject.SetActive(false);
         m_NetworkProcessor.EndGame();
         m_IsGameStarted = false;
 
@@ -258,20 +258,20 @@ public class OnlineModeManager : MonoBehaviour
     /// </summary>
     private void LocalPlayerTurn()
     {
-        SingletonBehaviour<GameLinker>.Instance.m_HintUI.SetHint(Localization.Localize("Your turn"));
+        GameLinker.Instance.m_HintUI.SetHint(Localization.Localize("Your turn"));
         m_BattleHUD.SetGameStatus(Localization.Localize("Your turn"), true);
         
-        m_BattleHUD.SetShotsLeft(SingletonBehaviour<GameManager>.Instance.m_GameRules.m_ShotsPerTurn);
+        m_BattleHUD.SetShotsLeft(GameManager.Instance.m_GameRules.m_ShotsPerTurn);
         m_LocalPlayer.m_ShotsThisTurn = 0;
         m_LocalPlayer.m_HitsThisTurn = 0;
         m_PendingShots = 0;
 
         m_ShotTimeoutReached = false;
 
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = true;
-        SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.StartTime(m_FirstShotTimeout, LocalPlayerTimedOut);
+        GameLinker.Instance.m_HitControls.enabled = true;
+        GameLinker.Instance.m_BattleTimeoutUI.StartTime(m_FirstShotTimeout, LocalPlayerTimedOut);
 
-        if (SingletonBehaviour<GameManager>.Instance.m_OnlineAIMode)
+        if (GameManager.Instance.m_OnlineAIMode)
             StartCoroutine(OnlineAIPlays());
     }
 
@@ -320,7 +320,7 @@ public class OnlineModeManager : MonoBehaviour
 
         if (validTarget)
         {
-            SingletonBehaviour<GameLinker>.Instance.m_HintUI.SetHint(Localization.Localize("Timed out: Random shot"));
+            GameLinker.Instance.m_HintUI.SetHint(Localization.Localize("Timed out: Random shot"));
             StartCoroutine(m_GameManager.ProcessShot(m_LocalPlayer, validTarget));
         }
     }
@@ -329,11 +329,11 @@ public class OnlineModeManager : MonoBehaviour
     {
         m_BattleHUD.SetGameStatus(m_RemotePlayer.m_PlayerName + Localization.Localize("'s turn"), false);
 
-        m_BattleHUD.SetShotsLeft(SingletonBehaviour<GameManager>.Instance.m_GameRules.m_ShotsPerTurn);
+        m_BattleHUD.SetShotsLeft(GameManager.Instance.m_GameRules.m_ShotsPerTurn);
         m_RemotePlayer.m_ShotsThisTurn = 0;
         m_RemotePlayer.m_HitsThisTurn = 0;
 
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = false;
+        GameLinker.Instance.m_HitControls.enabled = false;
     }
 
     /// <summary>
@@ -344,8 +344,8 @@ public class OnlineModeManager : MonoBehaviour
     {
         // Stops a pending RestoreControls from turning input back on after the turn has ended.
         CancelInvoke("RestoreControls");
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = false;
-        SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.gameObject.SetActive(false);
+        GameLinker.Instance.m_HitControls.enabled = false;
+        GameLinker.Instance.m_BattleTimeoutUI.gameObject.SetActive(false);
 
         yield return Yielders.Seconds(2);
 
@@ -357,7 +357,7 @@ public class OnlineModeManager : MonoBehaviour
 
     private void RestoreControls()
     {
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = true;
+        GameLinker.Instance.m_HitControls.enabled = true;
     }
 
     public IEnumerator ProcessShot(Participant aParticipant, GridCell aCell)
@@ -371,18 +371,18 @@ public class OnlineModeManager : MonoBehaviour
             yield break;    
         }
 
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = false;
+        GameLinker.Instance.m_HitControls.enabled = false;
                 
         m_GameManager.PlayLaunchEffect(aParticipant);
 
         m_PendingShots++;
         // The shot number shown is the confirmed shots plus the in-flight ones. For example, 1
         // confirmed and this one pending gives number 3.
-        GameObject targetIndicator = SingletonBehaviour<GameLinker>.Instance.m_TargettingUI.AddTarget(aCell, aParticipant.m_ShotsThisTurn + m_PendingShots);
+        GameObject targetIndicator = GameLinker.Instance.m_TargettingUI.AddTarget(aCell, aParticipant.m_ShotsThisTurn + m_PendingShots);
 
         // Just to prevent button mashing, restore controls after short time
         int participantShotsLeft = m_GameManager.m_GameRules.m_ShotsPerTurn - aParticipant.m_ShotsThisTurn - m_PendingShots;
-        SingletonBehaviour<GameLinker>.Instance.m_BattleHUD.SetShotsLeft(participantShotsLeft);
+        GameLinker.Instance.m_BattleHUD.SetShotsLeft(participantShotsLeft);
         if (participantShotsLeft > 0)
             Invoke("RestoreControls", 0.5f);
 
@@ -397,7 +397,7 @@ public class OnlineModeManager : MonoBehaviour
 
             // The timer is frozen while the missile plays and unfrozen in LocalPlayerPlaysAgain. A
             // turn that ends hides it instead.
-            SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.Freeze(true);
+            GameLinker.Instance.m_BattleTimeoutUI.Freeze(true);
             m_GameManager.LaunchMissile(aParticipant, aCell, shotReport.m_HitSomething, shotReport.m_Ship, false, targetIndicator);
             m_NetworkProcessor.NotifyLocalPlayerShot(aCell.m_Coords, m_ShotTimeoutReached);
 
@@ -423,7 +423,7 @@ public class OnlineModeManager : MonoBehaviour
             }
             
             // Feedback to Online AI
-            if (SingletonBehaviour<GameManager>.Instance.m_OnlineAIMode && aParticipant == m_LocalPlayer)
+            if (GameManager.Instance.m_OnlineAIMode && aParticipant == m_LocalPlayer)
             {
                 m_OnlineAI.ProcessShotFeedback(shotReport);
             }
@@ -431,7 +431,7 @@ public class OnlineModeManager : MonoBehaviour
         else
         {
             // Rejected! Remove target because I'm not going to hit
-            SingletonBehaviour<GameLinker>.Instance.m_TargettingUI.RemoveIndicator(targetIndicator);
+            GameLinker.Instance.m_TargettingUI.RemoveIndicator(targetIndicator);
             // A rejected shot is taken off the pending count and always ends the local turn.
             m_PendingShots--;
             StartCoroutine(EndLocalPlayerTurn());
@@ -445,14 +445,14 @@ public class OnlineModeManager : MonoBehaviour
             // Keep waiting at least until our previous shot has finished firing/exploding
             // Do not allow more shots to be hit if control is restored as this could cause misreadings given the number of the shot they were supposed to be for
             CancelInvoke("RestoreControls");
-            SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = false;
+            GameLinker.Instance.m_HitControls.enabled = false;
             yield return Yielders.Seconds(2.5f);
         }
 
         // Restore BATTLE CANVAS
-        SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.Freeze(false);
+        GameLinker.Instance.m_BattleTimeoutUI.Freeze(false);
 
-        if (SingletonBehaviour<GameManager>.Instance.m_OnlineAIMode)
+        if (GameManager.Instance.m_OnlineAIMode)
             StartCoroutine(OnlineAIPlays());
 
         // After a timeout, every extra shot in the turn is fired at random and the timer is no
@@ -463,8 +463,8 @@ public class OnlineModeManager : MonoBehaviour
         }
         else
         {
-            SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = true;
-            SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.IncreaseTime(m_AdditionalTimePerShot);
+            GameLinker.Instance.m_HitControls.enabled = true;
+            GameLinker.Instance.m_BattleTimeoutUI.IncreaseTime(m_AdditionalTimePerShot);
         }
     }
 
@@ -499,7 +499,7 @@ public class OnlineModeManager : MonoBehaviour
         
         // Update the shots left for the remote player
         int shotsLeft = m_GameManager.m_GameRules.m_ShotsPerTurn - m_RemotePlayer.m_ShotsThisTurn;
-        SingletonBehaviour<GameLinker>.Instance.m_BattleHUD.SetShotsLeft(shotsLeft);
+        GameLinker.Instance.m_BattleHUD.SetShotsLeft(shotsLeft);
 
         // Check if there is a winner
         Participant winner = m_GameManager.CheckWinner();
@@ -511,7 +511,7 @@ public class OnlineModeManager : MonoBehaviour
 
     private void EndOfGame(Participant winner)
     {
-        SingletonBehaviour<GameLinker>.Instance.m_HitControls.enabled = false;
+        GameLinker.Instance.m_HitControls.enabled = false;
 
         // Determine if I lost or won the game
         bool hasWon = (winner == m_LocalPlayer);
@@ -524,8 +524,8 @@ public class OnlineModeManager : MonoBehaviour
 
     private void ProcessOpponentQuit(QuitReasons quitReason)
     {
-        SingletonBehaviour<GameLinker>.Instance.m_BattleTimeoutUI.Freeze(true);
-        SingletonBehaviour<GameLinker>.Instance.m_PlacementTimeoutUI.Freeze(true);
+        GameLinker.Instance.m_BattleTimeoutUI.Freeze(true);
+        GameLinker.Instance.m_PlacementTimeoutUI.Freeze(true);
 
         // The timers above are frozen even before a match starts. Only a started match records a
         // result.
@@ -538,17 +538,17 @@ public class OnlineModeManager : MonoBehaviour
         // I have won, dude quit first
         if (quitReason == QuitReasons.Forfeit)
         {
-            SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+            GameManager.Instance.SendAnalyticsEventWithComment(
                 AnalyticsCustomEvents.Play_Interrupted, AnalyticsCustomEventParams.Opponent_Surrendered);
-            SingletonBehaviour<GameLinker>.Instance.m_PopupUI.SetMessage(
+            GameLinker.Instance.m_PopupUI.SetMessage(
                 Localization.Localize("Your opponent has surrendered! The victory is yours."), Localization.Localize("Ok"), "GoBackForSure");
             RegisterWinLoss(true);
         }
         else if (quitReason == QuitReasons.OpponentTimedout)
         {
-            SingletonBehaviour<GameManager>.Instance.SendAnalyticsEventWithComment(
+            GameManager.Instance.SendAnalyticsEventWithComment(
                 AnalyticsCustomEvents.Play_Interrupted, AnalyticsCustomEventParams.Opponent_KickedYouOut);
-            SingletonBehaviour<GameLinker>.Instance.m_PopupUI.SetMessage(
+            GameLinker.Instance.m_PopupUI.SetMessage(
                 Localization.Localize("You were inactive for too long, the opponent was declared the winner."), Localization.Localize("Ok"), "GoBackForSure");
             RegisterWinLoss(false);
         }

@@ -43,9 +43,9 @@ public class PlacementControls : MonoBehaviour
         m_AllowedGrid = aGrid;
         // Any grid other than Player1's is treated as belonging to Player2, and that includes a
         // null grid.
-        m_AllowedParticipant = (SingletonBehaviour<GameManager>.Instance.m_Player1.m_GameGrid == m_AllowedGrid)
-            ? SingletonBehaviour<GameManager>.Instance.m_Player1
-            : SingletonBehaviour<GameManager>.Instance.m_Player2;
+        m_AllowedParticipant = (GameManager.Instance.m_Player1.m_GameGrid == m_AllowedGrid)
+            ? GameManager.Instance.m_Player1
+            : GameManager.Instance.m_Player2;
 
         if (aGrid == null)
         {
@@ -95,7 +95,7 @@ public class PlacementControls : MonoBehaviour
                 return;
 
             m_HoveredCell.SpecialHighlight(false, true);
-            bool adjacentShipsAllowed = SingletonBehaviour<GameManager>.Instance.m_GameRules.m_AdjacentShips;
+            bool adjacentShipsAllowed = GameManager.Instance.m_GameRules.m_AdjacentShips;
 
             // Handling time holding
             if (Input.GetKeyDown(m_HoldKey))
@@ -192,7 +192,7 @@ public class PlacementControls : MonoBehaviour
 
     private bool FindRotatedPosition(Ship aShip)
     {
-        bool adjacentShipsAllowed = SingletonBehaviour<GameManager>.Instance.m_GameRules.m_AdjacentShips;
+        bool adjacentShipsAllowed = GameManager.Instance.m_GameRules.m_AdjacentShips;
         GridVector shipDirection = aShip.Direction;
         GridCell shipCell = aShip.Cell;
         GameGrid shipGrid = shipCell.m_Grid;

@@ -53,7 +53,7 @@ public class PopupUI : MonoBehaviour
 
         // Pass event to FSM, so that it does the corresponding action
         if (!string.IsNullOrEmpty(fsmEvent))
-            SingletonBehaviour<GameLinker>.Instance.m_CanvasFSM.Fsm.Event(fsmEvent);
+            GameLinker.Instance.m_CanvasFSM.Fsm.Event(fsmEvent);
     }
 
     public bool IsOpen()
