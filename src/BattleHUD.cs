@@ -67,15 +67,13 @@ public class BattleHUD : MonoBehaviour
 
     public void OnParticipantFired(Participant aParticipant, bool wasHit, Ship shipSunk)
     {
-        // playerLog is true when the shooter is not Player1, and it then picks the opponent
-        // prefab.
-        bool playerLog = aParticipant != GameManager.Instance.m_Player1;
-        Text prefab = playerLog ? m_OpponentLogPrefab : m_PlayerLogPrefab;
+        bool opponentLog = aParticipant != GameManager.Instance.m_Player1;
+        Text prefab = opponentLog ? m_OpponentLogPrefab : m_PlayerLogPrefab;
 
         if (wasHit)
         {
             // The remaining-ship list is updated only for ships sunk by Player1.
-            if (shipSunk != null && !playerLog)
+            if (shipSunk != null && !opponentLog)
             {
                 OnShipDestroyed(shipSunk);
             }

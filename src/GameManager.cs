@@ -31,8 +31,8 @@ public class GameManager : SingletonBehaviour<GameManager>
     public  bool m_OnlineAIMode = false;
     //Strategy logistics
     GameLogistics m_CurrentGameLogistics;
-    List<Ship> m_FiringShipsCache1 = new List<Ship>(20);
-    List<Ship> m_FiringShipsCache2 = new List<Ship>(20);
+    List<Ship> m_AfloatShipsCache = new List<Ship>(20);
+    List<Ship> m_AfloatMultiCellShipsCache = new List<Ship>(20);
     int m_PendingShots = 0;
     //Variables used by Online AI
     float m_PopupOpenTime = 0;
@@ -555,27 +555,27 @@ public class GameManager : SingletonBehaviour<GameManager>
     //Intelligent selection of the firing ship
     Ship FindFiringShip(Participant aParticipant)
     {
-        m_FiringShipsCache1.Clear();
-        m_FiringShipsCache2.Clear();
+        m_AfloatShipsCache.Clear();
+        m_AfloatMultiCellShipsCache.Clear();
         for (int i = 0; i < aParticipant.m_Ships.Count; i++)
         {
             Ship ship = aParticipant.m_Ships[i];
             if (!ship.IsSunk)
             {
-                m_FiringShipsCache1.Add(ship);
+                m_AfloatShipsCache.Add(ship);
                 if (ship.m_GridLength > 1)
                 {
-                    m_FiringShipsCache2.Add(ship);
+                    m_AfloatMultiCellShipsCache.Add(ship);
                 }
             }
         }
-        if (m_FiringShipsCache2.Count > 0)
+        if (m_AfloatMultiCellShipsCache.Count > 0)
         {
-            return Randomize.ElementInList(m_FiringShipsCache2);
+            return Randomize.ElementInList(m_AfloatMultiCellShipsCache);
         }
-        else if (m_FiringShipsCache1.Count > 0)
+        else if (m_AfloatShipsCache.Count > 0)
         {
-            return Randomize.ElementInList(m_FiringShipsCache1);
+            return Randomize.ElementInList(m_AfloatShipsCache);
         }
         else
         {
@@ -632,15 +632,15 @@ public class GameManager : SingletonBehaviour<GameManager>
         // opponent whose ships are not yet known, from counting as all sunk. An empty fleet counts
         // as all sunk under ParticipantAllSunk.
         int maxShipCount = Mathf.Max(m_Player1.m_Ships.Count, m_Player2.m_Ships.Count);
-        bool iSavedHarbour1 = m_Player1.m_Ships.Count == maxShipCount && ParticipantAllSunk(m_Player1);
-        bool iSavedHarbour2 = m_Player2.m_Ships.Count == maxShipCount && ParticipantAllSunk(m_Player2);
-        if (!iSavedHarbour1 && !iSavedHarbour2)
+        bool player1AllSunk = m_Player1.m_Ships.Count == maxShipCount && ParticipantAllSunk(m_Player1);
+        bool player2AllSunk = m_Player2.m_Ships.Count == maxShipCount && ParticipantAllSunk(m_Player2);
+        if (!player1AllSunk && !player2AllSunk)
         {
             return null;
         }
 
         // If both fleets are sunk at once, player 1 is treated as the loser.
-        return (iSavedHarbour1) ? m_Player2 : m_Player1;
+        return (player1AllSunk) ? m_Player2 : m_Player1;
     }
 
     bool ParticipantAllSunk(Participant participant)

@@ -47,17 +47,17 @@ public class SettingsUI : MonoBehaviour {
     private bool ProcessPortInput(string portStr, out int portNumber) {
         portNumber = -1;
 
-        int titTat = -1;
-        if (!int.TryParse(portStr, out titTat)) {
+        int parsedPort = -1;
+        if (!int.TryParse(portStr, out parsedPort)) {
             GameLinker.Instance.m_PopupUI.SetMessage(Localization.Localize("Please type in a valid number in the port field."), Localization.Localize("Ok"), null, null, null);
             return false;
         }
         // Accepted range is 1024 to 49000 inclusive; below 1024 are the well-known system ports.
-        if (titTat < 1024 || titTat > 49000) {
+        if (parsedPort < 1024 || parsedPort > 49000) {
             GameLinker.Instance.m_PopupUI.SetMessage(Localization.Localize("Please use port numbers between 1024 and 49000"), Localization.Localize("Ok"), null, null, null);
             return false;
         }
-        portNumber = titTat;
+        portNumber = parsedPort;
         return true;
     }
 
