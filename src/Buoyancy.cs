@@ -30,8 +30,7 @@ public class Buoyancy : MonoBehaviour
     private void OnDisable()
     {
         // The offset is removed when disabled so the object stays at its base position.
-        Vector3 cachedPosition = transform.position - m_CurrentOffset;
-        transform.position = cachedPosition;
+        transform.position -= m_CurrentOffset;
     }
 
     #endregion

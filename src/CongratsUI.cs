@@ -28,7 +28,7 @@ public class CongratsUI : MonoBehaviour{
         m_LoserTexts.Add(Localization.Localize("ARE THOSE DOLPHINS LAUGHING AT YOU?"));
         
         m_Button = GetComponent<Button>();
-        m_Button.onClick.AddListener(new UnityEngine.Events.UnityAction(OnClick));
+        m_Button.onClick.AddListener(OnClick);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ public class FeedbackButton : MonoBehaviour{
 
     private void Awake(){
         m_Button = GetComponent<Button>();
-        m_Button.onClick.AddListener(new UnityEngine.Events.UnityAction(OnFeebackClicked));
+        m_Button.onClick.AddListener(OnFeebackClicked);
         // The key comes from the analytics parameter, so buttons sharing a parameter share one
         // "already sent" flag.
         m_PlayerPrefString = "FB:" + m_AnalyticsParam.ToString();

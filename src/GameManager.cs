@@ -115,8 +115,8 @@ public class GameManager : SingletonBehaviour<GameManager>
 
     public void LoadRulesFromPlayerPrefs()
     {
-        m_GameRules.m_AdjacentShips = PlayerPrefs.GetInt("GR:Adjacent", 0) == 0 ? false : true;
-        m_GameRules.m_RepeatAfterHit = PlayerPrefs.GetInt("GR:Repeat", 0) == 0 ? false : true;
+        m_GameRules.m_AdjacentShips = PlayerPrefs.GetInt("GR:Adjacent", 0) != 0;
+        m_GameRules.m_RepeatAfterHit = PlayerPrefs.GetInt("GR:Repeat", 0) != 0;
         m_GameRules.m_ShotsPerTurn = PlayerPrefs.GetInt("GR:Shots", 2);
         string shipConf = PlayerPrefs.GetString("GR:ShipConf", GameRules.m_ShipConfigurations[0]);
         ApplyShipConfiguration(shipConf);
@@ -852,7 +852,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         {
             return;
         }
-        Analytics.CustomEvent(customEvent.ToString(), (IDictionary<string, object>)null);
+        Analytics.CustomEvent(customEvent.ToString(), null);
     }
 
     public void SendAnalyticsEventWithComment(AnalyticsCustomEvents customEvent, AnalyticsCustomEventParams param)

@@ -14,8 +14,8 @@ public class NetworkProcessor : MonoBehaviour
 
         public Functional.VoidDelegate m_localTurnStarted;
         public Functional.VoidDelegate m_opponentTurnStarted;
-        public CallbackSet.QuitDelegate m_opponentQuit;
-        public CallbackSet.GridVectorDelegate m_opponentShot;
+        public QuitDelegate m_opponentQuit;
+        public GridVectorDelegate m_opponentShot;
     }
 
     public delegate void ServerStatusCallback(bool serverReplied, bool updateRequired, bool updateAdvised, bool maintenance);

@@ -42,8 +42,7 @@ public class TimeoutUI : MonoBehaviour {
     }
 
     private float TimeElapsed() {
-        float timeElapsed = Time.realtimeSinceStartup - m_StartTime - m_FrozenTimeElapsed;
-        return timeElapsed;
+        return Time.realtimeSinceStartup - m_StartTime - m_FrozenTimeElapsed;
     }
 
     void Update() {
